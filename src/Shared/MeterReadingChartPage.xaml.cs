@@ -234,7 +234,7 @@ namespace Shared
 					XFont xfont;
 					try
 					{
-						xfont = new XFont("sans-serif", 28, XFontStyle.Bold);
+						xfont = new XFont("sans-serif", 28, XFontStyleEx.Bold);
 						if (xfont != null)
 						{
 							XSolidBrush xbrush = new XSolidBrush(XColors.White);
@@ -244,7 +244,7 @@ namespace Shared
 							double fChartOffsetY = (App.ScreenHeightPx - this.PageLayout.Height * this._fDisplayDensity) * ((double)ScreenShotPage.Height / App.ScreenHeightPx);
 							ScreenShotGraphics.DrawRectangle(xbrush, 0, 0, ScreenShotPage.Width, fChartOffsetY);
 							ScreenShotGraphics.DrawString(this.DefaultViewModel.Item.Title, xfont, XBrushes.Black, new XRect(0, iLeftSpace, ScreenShotPage.Width, 45), XStringFormats.Center);
-							xfont = new XFont("sans-serif", 20, XFontStyle.Bold);
+							xfont = new XFont("sans-serif", 20, XFontStyleEx.Bold);
 							ScreenShotGraphics.DrawString(this.DefaultViewModel.Item.Subtitle, xfont, XBrushes.Black, new XRect(0, iLeftSpace + 45, ScreenShotPage.Width, 45), XStringFormats.Center);
 						}
 					}

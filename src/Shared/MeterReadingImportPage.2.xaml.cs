@@ -7,6 +7,14 @@ namespace Shared
 {
 	public partial class MeterReadingImportPage : ContentPage
 	{
+		ToolbarItem abbImport;
+		StackLayout PageLayout, stlRows;
+		Grid grdSelection, grdMeterReadings, grdMeterReadingsHeader;
+		Label lblTZ, lblColReadingTime, lblColMeterQuantity, lblRowsFrom, lblRowsTo;
+		BindablePicker cboTZ, cboColReadingTime, cboColMeterQuantity;
+		Entry txtRowsFrom, txtRowsTo;
+		ListView lstMeterReadingsUnformatted, lstMeterReadings;
+
 		public MeterReadingImportPage()
 		{
 			InitializeComponent();
@@ -213,10 +221,7 @@ namespace Shared
 
 			lstMeterReadingsUnformatted = new ListView();
 			Grid.SetRow(lstMeterReadingsUnformatted, 1);
-			var unformattedLoader = new at { root = this };
-			var unformattedTemplate = new DataTemplate(unformattedLoader.LoadDataTemplate);
-			unformattedLoader.parentValues = new object[] { unformattedTemplate, lstMeterReadingsUnformatted, grdMeterReadings, scrollView, PageLayout, this };
-			lstMeterReadingsUnformatted.ItemTemplate = unformattedTemplate;
+			lstMeterReadingsUnformatted.ItemTemplate = CreateTextCellTemplate();
 			grdMeterReadings.Children.Add(lstMeterReadingsUnformatted);
 
 			lstMeterReadings = new ListView
@@ -224,10 +229,7 @@ namespace Shared
 				IsVisible = false
 			};
 			Grid.SetRow(lstMeterReadings, 1);
-			var formattedLoader = new au { root = this };
-			var formattedTemplate = new DataTemplate(formattedLoader.LoadDataTemplate);
-			formattedLoader.parentValues = new object[] { formattedTemplate, lstMeterReadings, grdMeterReadings, scrollView, PageLayout, this };
-			lstMeterReadings.ItemTemplate = formattedTemplate;
+			lstMeterReadings.ItemTemplate = LoadDataTemplate();
 			grdMeterReadings.Children.Add(lstMeterReadings);
 
 			scrollView.Content = grdMeterReadings;

@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Shared.Model;
-using Shared.ViewModel;
 
 namespace Shared
 {

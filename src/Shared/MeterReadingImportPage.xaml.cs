@@ -1,6 +1,5 @@
 using Shared.ViewModels;
 using VELROREN;
-using VELROREN.Classes;
 using VELROREN.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -189,6 +189,7 @@ namespace Shared
                         bShowList = true;
                         if (lstMeterReadings.ItemsSource == null)
                         {
+                            lstMeterReadings.ItemTemplate = CreateConsumptionItemTemplate();
                             lstMeterReadings.ItemsSource = from r in DefaultViewModel.StatisticValues orderby r.ReadingTime descending select r;
                         }
                         break;

@@ -42,7 +42,7 @@ namespace Shared
 
                 // If no statistic is selected, the cast gives null and reading Title throws, which
                 // ends in the outer catch.
-                var strFilename = AppGlobal.FileNameLegal($"{strTitle} {((ItemViewModel)cboStatistic.SelectedItem).Title}");
+                var strFilename = AppGlobal.FileNameLegal($"{strTitle} {((VELROREN.ViewModels.ItemViewModel)cboStatistic.SelectedItem).Title}");
 
                 //Zeitleiste
                 try
@@ -88,10 +88,10 @@ namespace Shared
                     //Get screenshot of chart only without main menu
                     double dNavBarHeightRequest = 32;
                     if (_bIsTablet) dNavBarHeightRequest += 16;
-                    // The crop height is screen pixels minus chart height minus the nav bar in
+                    // The inversion Y is screen pixels minus chart height minus the nav bar in
                     // pixels. For example, 2000 - 1200 - 32*3 = 704 on a phone with density 3. On
                     // a tablet the nav bar is 48*3 = 144.
-                    byte[] sreenshot = await objScreenshotManager.CaptureAsync(skipNav: true, cropHeight: (int)(App.ScreenHeightPx - LineChart.HeightRequest - dNavBarHeightRequest * _fDisplayDensity));
+                    byte[] sreenshot = await objScreenshotManager.CaptureAsync(bInvertBlackAndWhite: true, iInvertFromY: (int)(App.ScreenHeightPx - LineChart.HeightRequest - dNavBarHeightRequest * _fDisplayDensity));
 
                     var stream = new System.IO.MemoryStream(sreenshot, 0, sreenshot.Length);
                     PdfDocument pdfDocument = new PdfDocument();
@@ -110,7 +110,7 @@ namespace Shared
                     //Write heading above chart
                     try
                     {
-                        var headingfont = new XFont("sans-serif", 28, XFontStyle.Bold);
+                        var headingfont = new XFont("sans-serif", 28, XFontStyleEx.Bold);
 
                         if (headingfont != null)
                         {
@@ -127,7 +127,7 @@ namespace Shared
                             graph.DrawString(DefaultViewModel.Item.Title, headingfont, XBrushes.Black, new XRect(0, iMarginTop, (double)page.Width, 45), XStringFormats.Center);
 
                             //Write subtitle
-                            headingfont = new XFont("sans-serif", 20, XFontStyle.Bold);
+                            headingfont = new XFont("sans-serif", 20, XFontStyleEx.Bold);
                             // The title fills the band from 25 to 70 points and the subtitle the
                             // band from 70 to 115.
                             graph.DrawString(DefaultViewModel.Item.Subtitle, headingfont, XBrushes.Black, new XRect(0, (double)iMarginTop + 45, (double)page.Width, 45), XStringFormats.Center);
@@ -170,7 +170,7 @@ namespace Shared
 
                     //Open PDF externally or share it
                     Android.Net.Uri path;
-                    if ((int)Android.OS.Build.VersionCodes.N <= (int)Build.VERSION.SdkInt)
+                    if ((int)BuildVersionCodes.N <= (int)Build.VERSION.SdkInt)
                     {
                         path = FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new File(file));
                     }

@@ -510,7 +510,8 @@ namespace Shared
 					                                             iMeter1cID,
 					                                             iMeter2cID,
 					                                             iMeter1dID,
-					                                             iMeter2dID);
+					                                             iMeter2dID,
+					                                             Item.ImagePath);
 				}
 				else
 				{
@@ -523,7 +524,8 @@ namespace Shared
 					                                                    iMeter1cID,
 					                                                    iMeter2cID,
 					                                                    iMeter1dID,
-					                                                    iMeter2dID);
+					                                                    iMeter2dID,
+					                                                    "");
 
 					_iNewID = iID;
 				}

@@ -43,7 +43,7 @@ namespace VELROREN
 
 		public static string Name()
 		{
-			return Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.GetString(Resource.String.app_name);
+			return Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.GetString(Zaehler.Droid.Resource.String.app_name);
 		}
 
 		public static string Version()

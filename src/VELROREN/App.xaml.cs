@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 #if __MOBILE__
 using Zaehler.Droid;
-using LibraryTools;
 #endif
 namespace VELROREN
 {

@@ -64,7 +64,7 @@ namespace VELROREN
 			}
 			catch ( Exception ex )
 			{
-				ex.ErrorHandler ( "" ,
+				AppGlobal.ErrorHandler ( ex , "" ,
 				                  true ,
 				                  true ) ;
 			}
@@ -103,7 +103,7 @@ namespace VELROREN
 			}
 			catch ( Exception ex )
 			{
-				ex.ErrorHandler ( "" , true , true ) ;
+				AppGlobal.ErrorHandler ( ex , "" , true , true ) ;
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace VELROREN
 			}
 			catch ( Exception ex )
 			{
-				ex.ErrorHandler ( "" ,
+				AppGlobal.ErrorHandler ( ex , "" ,
 				                  true ,
 				                  true ) ;
 			}
@@ -241,7 +241,7 @@ namespace VELROREN
 			}
 			catch ( Exception ex )
 			{
-				ex.ErrorHandler ( "" ,
+				AppGlobal.ErrorHandler ( ex , "" ,
 				                  true ,
 				                  true ) ;
 			}

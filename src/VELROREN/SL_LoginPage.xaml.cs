@@ -123,7 +123,7 @@ namespace VELROREN
 							}
 							else
 							{
-								await mdlFunctions.MsgBox("New password and repetition do not match.", ID: "SYS_MsgErrorPasswordRepetitionMismatch");
+								await mdlFunctions.MsgBox("New password and repetition do not match.", sResourceKey: "SYS_MsgErrorPasswordRepetitionMismatch");
 								// Returns without popping so the user can correct the repetition;
 								// this does not count as a wrong try.
 								return;
@@ -135,7 +135,7 @@ namespace VELROREN
 				else
 				{
 					iTrialCounter++;
-					await mdlFunctions.MsgBox("Wrong password", ID: "SYS_MsgErrorWrongPassword");
+					await mdlFunctions.MsgBox("Wrong password", sResourceKey: "SYS_MsgErrorWrongPassword");
 					// The third wrong password closes the page, leaving IsPasswordOK false for the
 					// caller.
 					if(iTrialCounter >= 3)

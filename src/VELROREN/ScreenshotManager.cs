@@ -16,7 +16,7 @@ namespace VELROREN
 		public async Task<byte[]> CaptureAsync(bool bInvertBlackAndWhite = false,
 		                                       int iInvertFromY = 0)
 		{
-			IScreenshotResult oScreenShot;
+			ScreenshotResult oScreenShot;
 			Stream           streamRead;
 
 			oScreenShot = await Screenshot.CaptureAsync();

@@ -12,7 +12,7 @@ namespace VELROREN
         /// Returns 0 for the first button (or the single OK button) and 1 for the second. Only the
         /// first two commands are shown, and the cancel and default indexes are not read.
         /// </summary>
-        public async static Task<int> MsgBox(String sText, string sTitle = "", IList<string> commands = null, string sResourceKey = "", string sResourceName = "", int iDefaultCommandIndex = -1, int iCancelCommandIndex = -1, Page page = null, string[] sParams = null)
+        public async static Task<int> MsgBox(String sText, string sTitle = "", IList<string> commands = null, string sResourceKey = "", string sResourceName = "", int iDefaultCommandIndex = -1, int iCancelCommandIndex = -1, Page page = null, params string[] sParams)
         {
             string sCMD1 = "";
             string sCMD2 = "";
@@ -130,7 +130,7 @@ namespace VELROREN
         /// Returns the resource text for the key with placeholders filled, or else the given text;
         /// any failure returns the text unchanged.
         /// </summary>
-        public static string Literal(String sText, string sResourceKey = "", string sResourceName = "", string[] sParams = null)
+        public static string Literal(String sText, string sResourceKey = "", string sResourceName = "", params string[] sParams)
         {
             try
             {

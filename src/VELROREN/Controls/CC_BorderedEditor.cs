@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Java.Lang;
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.BorderedEditor), typeof(VELROREN.Controls.BorderedEditorRenderer))]
 namespace VELROREN.Controls
 {
     public class BorderedEditor : Xamarin.Forms.Editor

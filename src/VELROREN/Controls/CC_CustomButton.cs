@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.CustomButton), typeof(VELROREN.Controls.CustomButtonRenderer))]
 namespace VELROREN.Controls
 {
     public class CustomButton : Xamarin.Forms.Button

@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 
+[assembly: ExportCell(typeof(VELROREN.Controls.CustomImageCell), typeof(VELROREN.Controls.CustomImageCellRenderer))]
 namespace VELROREN.Controls
 {
     public class CustomImageCell : Xamarin.Forms.ImageCell

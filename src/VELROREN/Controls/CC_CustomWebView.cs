@@ -7,6 +7,7 @@ using Java.Net;
 using Net = System.Net;
 using WebView = Xamarin.Forms.WebView;
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.CustomWebView), typeof(VELROREN.Controls.CustomWebViewRenderer))]
 namespace VELROREN.Controls
 {
     public class CustomWebView : WebView

@@ -6,6 +6,7 @@ using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.GradientContentPage), typeof(VELROREN.Controls.GradientContentPageRenderer))]
 namespace VELROREN.Controls
 {
     public class GradientContentPage : ContentPage

@@ -6,6 +6,7 @@ using Android.Runtime;
 using Android.Text;
 using Android.Widget;
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.NumericEntry), typeof(VELROREN.Controls.NumericEntryRenderer))]
 namespace VELROREN.Controls
 {
     public class NumericEntry : Xamarin.Forms.Entry

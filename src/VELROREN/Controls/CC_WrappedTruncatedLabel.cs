@@ -4,6 +4,7 @@ using Android.Runtime;
 using Android.Text;
 using Android.Widget;
 
+[assembly: ExportRenderer(typeof(VELROREN.Controls.WrappedTruncatedLabel), typeof(VELROREN.Controls.WrappedTruncatedLabelRenderer))]
 namespace VELROREN.Controls
 {
     public class WrappedTruncatedLabel : Xamarin.Forms.Label

@@ -785,6 +785,21 @@ namespace Zaehler.Droid {
 			
 			public const int SYS__PackageDisplayName = 2131624087;
 			
+			public const int MsgAskForDeleteMeterGroup_Title = 2131624325;
+			public const int MsgAskForDeleteMeterReading_Title = 2131624326;
+			public const int MsgAskForDeleteMeterVersion_Title = 2131624327;
+			public const int MsgAskForImportReadings_Title = 2131624328;
+			public const int MsgWarningMissingName = 2131624329;
+			public const int SYS_cmdAppReview_Text = 2131624330;
+			public const int SYS_lblNoPwd_Text = 2131624331;
+			public const int SYS_lblPwd_Text = 2131624332;
+			public const int SYS_lblPwdNew_Text = 2131624333;
+			public const int SYS_lblPwdRepeat_Text = 2131624334;
+			public const int SYS_MsgAskForDeleteSomething_Title = 2131624335;
+			public const int SYS_MsgAskForSave_Title = 2131624336;
+			public const int SYS_MsgErrorPasswordRepetitionMismatch = 2131624337;
+			public const int SYS_MsgErrorWrongPassword = 2131624338;
+			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

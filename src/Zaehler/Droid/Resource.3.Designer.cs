@@ -2,7 +2,6 @@
 
 namespace Zaehler.Droid
 {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource
 	{
 		public partial class Style
@@ -13,6 +12,11 @@ namespace Zaehler.Droid
 			}
 
 			private Style() { }
+		}
+		public partial class Layout
+		{
+			public const int Tabbar = 2131427328;
+			public const int Toolbar = 2131427329;
 		}
 	}
 }
