@@ -322,10 +322,10 @@ namespace Shared
 
 				int iStatisticDataCounter = sStatisticData.Count();
 
-				//Enough for max. 3 years:
+				//Enough for max. 3 years (the newest months, newest first):
 				if (iStatisticDataCounter > 36) iStatisticDataCounter = 36;
 
-				for (int iRowNo = iStatisticDataCounter - 1; iRowNo >= 0; iRowNo--)
+				for (int iRowNo = sStatisticData.Count() - 1; iRowNo >= sStatisticData.Count() - iStatisticDataCounter; iRowNo--)
 				{
 					var sRowData = sStatisticData.ElementAt(iRowNo);
 					string sReadingTime = sRowData.ReadingTime.ToString("MMMM yyyy");

@@ -396,8 +396,9 @@ namespace Shared
 				cboTZ.SelectedIndex = 0;
 
 
-				// Items is cleared and filled again after cboTZ has been given it. Since cboTZ
-				// holds the same collection, its list ends up showing the column letters too.
+				// Items is cleared and filled again after cboTZ has been given it. cboTZ copied its
+				// rows when it got Items, so it still shows the delimiters, but its SelectedText
+				// reads the same collection and gives a letter; only the blank at index 0 is checked.
 				Items.Clear();
 
 				item = new ItemViewModel() { UniqueId = Convert.ToInt32(0).ToString(), Title = " " };

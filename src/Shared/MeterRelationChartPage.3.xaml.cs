@@ -110,15 +110,14 @@ namespace Shared
                 }
             }
 
-            // Removal compares calendar dates against full timestamps, so items on the boundary
-            // days are kept.
-            aReadingItems = DefaultViewModel.StatisticValues.Where(x => x.ReadingTime.Date < startDate || x.ReadingTime.Date > endDate).OrderBy(x => x.ReadingTime).ToArray();
+            // Removal compares calendar dates, so items on the boundary days are kept.
+            aReadingItems = DefaultViewModel.StatisticValues.Where(x => x.ReadingTime.Date < startDate.Date || x.ReadingTime.Date > endDate).OrderBy(x => x.ReadingTime).ToArray();
             foreach (ReadingItemViewModel item in aReadingItems)
             {
                 DefaultViewModel.StatisticValues.Remove(item);
             }
 
-            aReadingItems = compareViewModel.StatisticValues.Where(x => x.ReadingTime.Date < startDate || x.ReadingTime.Date > endDate).OrderBy(x => x.ReadingTime).ToArray();
+            aReadingItems = compareViewModel.StatisticValues.Where(x => x.ReadingTime.Date < startDate.Date || x.ReadingTime.Date > endDate).OrderBy(x => x.ReadingTime).ToArray();
             foreach (ReadingItemViewModel item in aReadingItems)
             {
                 compareViewModel.StatisticValues.Remove(item);

@@ -124,7 +124,7 @@ namespace Shared
                             graph.DrawRectangle(brush, 0, 0, page.Width, dHeight);
 
                             //Write actual title
-                            graph.DrawString(DefaultViewModel.Item.Title, headingfont, XBrushes.Black, new XRect(0, iMarginTop, (double)page.Width, 45), XStringFormats.Center);
+                            graph.DrawString(Item.Title, headingfont, XBrushes.Black, new XRect(0, iMarginTop, (double)page.Width, 45), XStringFormats.Center);
 
                             //Write subtitle
                             headingfont = new XFont("sans-serif", 20, XFontStyleEx.Bold);

@@ -333,7 +333,6 @@ namespace VELROREN
 				readBytes = readStream.Read(buffer, 0, len);
 			}
 
-			readStream.Close();
 			fileStream.Close();
 		}
 

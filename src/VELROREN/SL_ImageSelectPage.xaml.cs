@@ -148,9 +148,8 @@ namespace VELROREN {
 
 				string newFilePath = Path.Combine(AppGlobal.localFolderPath, sFilename);
 
-				// The stream is read to its end when saved, so the copy into the cache may be
-				// empty unless the stream is rewound; the empty catch lets a failed cache add
-				// still keep the local file.
+				// The stream is read to its end when saved, so it is rewound for the copy into the
+				// cache; the empty catch lets a failed cache add still keep the local file.
 				using (var stream = await photo.OpenReadAsync()) {
 
 					// save the file into local storage
@@ -159,6 +158,7 @@ namespace VELROREN {
 					try {
 						using (var memoryStream = new MemoryStream()) {
 
+							stream.Position = 0;
 							stream.CopyTo(memoryStream);
 
 							// Add file to cache
@@ -260,6 +260,7 @@ namespace VELROREN {
 						try {
 							using (var memoryStream = new MemoryStream()) {
 
+								stream.Position = 0;
 								stream.CopyTo(memoryStream);
 
 								// Add file to cache

@@ -47,7 +47,8 @@ namespace Stubs
                 UpdatePages();
                 if (ctx.RunOne(0)) { dtLast = DateTime.UtcNow; continue; }
                 iStuck = Math.Min(iStuck, ctx.Operations);
-                if (ctx.Operations <= iStuck || WaitsForUser) break;
+                // a handler awaiting a modal page it pushed waits for the user, too
+                if (ctx.Operations <= iStuck + (app?.NavigationProxy.ModalStack.Count ?? 0) || WaitsForUser) break;
                 if (ctx.RunOne(100)) { dtLast = DateTime.UtcNow; continue; }
                 if ((DateTime.UtcNow - dtLast).TotalSeconds > TimeoutSeconds)
                 {

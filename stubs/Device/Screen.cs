@@ -90,6 +90,9 @@ namespace Stubs
                         Hook(p);
                         if (!p.IsPlatformEnabled) piPlatformEnabled.SetValue(p, true);
                     }
+                    // Each shown page fills the portrait screen (in dp) and lays out its views.
+                    foreach (VisualElement v in lst.OfType<ContentPage>().SelectMany(p => p.Descendants()).OfType<VisualElement>().Where(v => !v.IsPlatformEnabled)) piPlatformEnabled.SetValue(v, true);
+                    foreach (Page p in lst.Where(p => p.Width <= 0)) p.Layout(new Rectangle(0, 0, StandInScreen.WidthPixels / StandInScreen.Density, StandInScreen.HeightPixels / StandInScreen.Density));
                     if (lst.SequenceEqual(lstShown)) break;
                     var lstOld = lstShown;
                     lstShown = lst;
@@ -150,7 +153,8 @@ namespace Stubs
 
         static void Line(string sLabel, IEnumerable<ToolbarItem> items)
         {
-            var a = items.Select(t => Add("toolbar", t, t.StyleId, t.Text) + (t.Text ?? (t.IconImageSource as FileImageSource)?.File) + (t.IsEnabled ? "" : " (disabled)")).ToList();
+            var a = items.Select(t => string.IsNullOrEmpty(t.Text) ? (t, (t.IconImageSource as FileImageSource)?.File) : (t, t.Text))
+                .Select(p => Add("toolbar", p.t, p.t.StyleId, p.Item2) + p.Item2 + (p.t.IsEnabled ? "" : " (disabled)")).ToList();
             if (a.Count > 0) sb.AppendLine(sLabel + " " + string.Join("  ", a));
         }
 
@@ -227,12 +231,13 @@ namespace Stubs
                     return;
                 case Image im:
                     if (Tappable(im)) sb.AppendLine($"  {Add("tap", im, sName, null)}{Named("image", im)}{Taps(im)}: {(im.Source as FileImageSource)?.File ?? im.Source?.GetType().Name}");
+                    else if (im.GestureRecognizers.OfType<PinchGestureRecognizer>().Any()) sb.AppendLine($"  {Named("image", im)} (pinch to zoom): {(im.Source as FileImageSource)?.File ?? im.Source?.GetType().Name}");
                     return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning) sb.AppendLine("  (busy)");
                     return;
                 case WebView wv:
-                    sb.AppendLine($"  {Named("web view", wv)}: {(wv.Source as UrlWebViewSource)?.Url}");
+                    sb.AppendLine($"  {Named("web view", wv)}: {(wv.Source as UrlWebViewSource)?.Url ?? wv.GetType().GetProperty("Uri")?.GetValue(wv)}"); // a custom web view's Uri is loaded by its renderer
                     return;
                 case ListView lv:
                     List(lv, sName);
@@ -311,8 +316,8 @@ namespace Stubs
             sb.AppendLine($"  {Named("chart", v)}:");
             foreach (object s in series)
             {
-                string sTitle = new[] { "Title", "Label", "Name" }.Select(p => s.GetType().GetProperty(p)?.GetValue(s) as string).FirstOrDefault(t => t != null);
-                sb.AppendLine($"    series {sTitle}:");
+                string sTitle = new[] { "Title", "Label", "Name", "Legend" }.Select(p => s.GetType().GetProperty(p)?.GetValue(s) as string).FirstOrDefault(t => t != null);
+                sb.AppendLine($"    series {sTitle} ({s.GetType().GetProperty("Type")?.GetValue(s)}):");
                 foreach (PropertyInfo p in s.GetType().GetProperties().Where(p => p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0))
                     if (p.GetValue(s) is IEnumerable points)
                         foreach (object pt in points)

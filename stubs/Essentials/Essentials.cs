@@ -75,11 +75,11 @@ namespace Xamarin.Essentials
 		}
 	}
 
-	public class PickOptions { }
+	public class PickOptions { public string PickerTitle { get; set; } }
 
 	public static class FilePicker
 	{
-		public static Task<FileResult> PickAsync(PickOptions options = null) => FileResult.Ask("file", "pick a file");
+		public static Task<FileResult> PickAsync(PickOptions options = null) => FileResult.Ask("file", options?.PickerTitle ?? "pick a file");
 	}
 
 	public static class MediaPicker

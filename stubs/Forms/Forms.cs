@@ -21,6 +21,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.info = new AndroidDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResources>();
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new Stubs.Fonts();
             IsInitialized = true;
         }
 

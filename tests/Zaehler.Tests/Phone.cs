@@ -57,7 +57,13 @@ public sealed class Phone
     public string Send(string sCommand) => (string)Call("Send", sCommand);
 
     /// <summary>Several commands; the screen after the last.</summary>
-    public string Run(params string[] commands) => commands.Select(Send).Last();
+    public string Run(params string[] commands)
+    {
+        string sScreen = Screen;
+        foreach (string sCommand in commands)
+            sScreen = Send(sCommand);
+        return sScreen;
+    }
 
     public string Screen => (string)Call("Screen");
 

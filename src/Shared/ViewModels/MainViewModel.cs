@@ -1639,11 +1639,9 @@ namespace Shared.ViewModels
                             }
                         }
                     }
-                    // The flat list is matched by ID only, so the first entry with this ID is
-                    // removed.
                     foreach (TopicFlat tItem in TopicsFlat)
                     {
-                        if (tItem.ID == Convert.ToInt32(item.UniqueId))
+                        if (!tItem.IsGroup && tItem.ID == Convert.ToInt32(item.UniqueId))
                         {
                             TopicsFlat.Remove(tItem);
                             break;
@@ -1770,7 +1768,8 @@ namespace Shared.ViewModels
 
                 sSql = "DELETE FROM File_SYS_T "
                        + " WHERE Filename = ?";
-                await conn.ExecuteAsync(sSql, sFilename);
+                // callers pass the full local path; File_SYS_T holds bare file names
+                await conn.ExecuteAsync(sSql, System.IO.Path.GetFileName(sFilename));
                 return true;
             }
             catch (Exception ex)

@@ -20,7 +20,8 @@ namespace VELROREN.Droid
             base.OnCreate(savedInstanceState);
             try
             {
-                var result = await FilePicker.PickAsync();
+                string sFolder = AppGlobal.getLocalSetting("OneDriveFolder", Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/OneDrive").ToString();
+                var result = await FilePicker.PickAsync(new PickOptions { PickerTitle = "OneDrive: " + sFolder });
                 if (result == null)
                     SetResult(Result.Canceled);
                 else

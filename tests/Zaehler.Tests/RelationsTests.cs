@@ -1,0 +1,138 @@
+using SQLite;
+
+namespace Zaehler.Tests;
+
+public class RelationsTests
+{
+    // Two meters installed 1 Jan 2024 at 0, read on the first of Feb..May: monthly use Jan..Apr
+    // Gas 100,150,80,170 and Wasser 50,50,40,100.
+    static Phone TwoMeters()
+    {
+        var phone = new Phone();
+        Meter(phone, "Gas", 100, 250, 330, 500);
+        Meter(phone, "Wasser", 50, 100, 140, 240);
+        return phone;
+    }
+
+    static void Meter(Phone phone, string sName, params int[] readings)
+    {
+        Run(phone, "tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+            "date dprInstallTime 2024-01-01", "time tprInstallTime 00:00", "tap Save", $"select {sName}", "tap Show");
+        for (int i = 0; i < readings.Length; i++)
+            Run(phone, "tap Add", $"type txtMeterQuantity {readings[i]}", $"date dprReadingTime 2024-{i + 2:00}-01", "time tprReadingTime 00:00", "tap Save");
+        phone.Send("back");
+    }
+
+    // Adds a relation from the list page; with bSum the second meter goes to 1b, else to the divisor.
+    static string Add(Phone phone, string sTitle, string sMeter1, string sMeter2, bool bSum = false) =>
+        Run(phone, "tap Relations", "tap abbNew", $"type txtTitle {sTitle}", "pick cboType " + (bSum ? "Sum" : "Quotient"),
+            $"pick cboMeter1_Id {sMeter1}", $"pick {(bSum ? "cboMeter1b_Id" : "cboMeter2_Id")} {sMeter2}", "type txtDescription Note", "tap Save");
+
+    // Phone.Run sends only the last command (Select(...).Last() skips the others), so each is sent here.
+    static string Run(Phone phone, params string[] commands)
+    {
+        string s = null;
+        foreach (string c in commands) s = phone.Send(c);
+        return s;
+    }
+
+    static int Relations(Phone phone)
+    {
+        using var db = new SQLiteConnection(phone.LocalFile("Zaehler.db3"));
+        return db.ExecuteScalar<int>("select count(*) from MeterRelation_T where DELETION_TIME is null");
+    }
+
+    [Fact]
+    public void ListShowsEachRelationsTitleMetersAndNote()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        string s = phone.Send("back");
+        Assert.Contains("(MeterRelationsPage)", s);
+        Assert.Contains("Q | Gas | Wasser | Note", s);
+    }
+
+    [Fact]
+    public void AddShowsMissingTitleAndMeterAndSavesOnlyWhenComplete()
+    {
+        var phone = TwoMeters();
+        Run(phone, "tap Relations", "tap abbNew");
+        Assert.Contains("Bitte geben Sie einen Namen ein.", phone.Send("tap Save"));
+        Run(phone, "answer OK", "type txtTitle S", "pick cboType Sum");
+        Assert.DoesNotContain("cboMeter2_Id", phone.Screen);
+        Assert.Contains("Bitte legen Sie einen Zähler fest.", Run(phone, "pick cboMeter1_Id Gas", "tap Save"));
+        Assert.Equal(0, Relations(phone));
+        string s = Run(phone, "answer OK", "pick cboMeter1b_Id Wasser", "tap Save");
+        Assert.Contains("==== S ====  (MeterRelationChartPage)", s);
+        Assert.Equal(1, Relations(phone));
+        Assert.Contains("S | Gas + Wasser", phone.Send("back"));
+    }
+
+    [Fact]
+    public void SelectingARelationOpensItsChartTabFirstAndItsEditTabSecond()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        string s = Run(phone, "back", "select Q");
+        Assert.Contains("(MeterRelationChartPage)", s);
+        Assert.Contains("Relations *  [3] Edit", s);
+        Assert.Contains("cboMeter2_Id: Wasser", phone.Send("tab Edit"));
+    }
+
+    [Fact]
+    public void EditTabSaveStoresTheChangeAndTheChartShowsNewFigures()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        string s = Run(phone, "tab Edit", "type txtTitle Q2", "pick cboMeter1_Id Wasser", "pick cboMeter2_Id Gas", "tap Save");
+        Assert.Contains("==== Q2 ====  (MeterRelationChartPage)", s);
+        Assert.Contains("Label=Apr, Value=0.59", s);
+        Assert.Contains("Q2 | Wasser | Gas | Note", phone.Send("back"));
+    }
+
+    [Fact]
+    public void DeleteAsksThenRemovesTheRelationFromTheList()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        Assert.Contains("Wollen Sie 'Q' wirklich löschen?", Run(phone, "tab Edit", "tap abbDelete"));
+        string s = phone.Send("answer Yes");
+        Assert.Contains("(MeterRelationsPage)", s);
+        Assert.DoesNotContain("Q | Gas", s);
+        Assert.Equal(0, Relations(phone));
+    }
+
+    [Fact]
+    public void PdfIsCreatedFromTheChartAndFromTheList()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        phone.Send("tap abbCreatePDF");
+        Run(phone, "pick cboStatistic Liste", "tap abbCreatePDF");
+        Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Letzte 12 Monate.pdf")));
+        Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Liste.pdf")));
+        Assert.Contains(phone.Events, e => e.Contains("Q Liste.pdf"));
+    }
+
+    // Gas / Wasser month by month, the first common month (January) included; the list shows the
+    // change to the previous month; per day and year averages follow the same quotient.
+    [Fact]
+    public void QuotientDividesEachMonthFromTheFirstCommonMonthOn()
+    {
+        var phone = TwoMeters();
+        string s = Add(phone, "Q", "Gas", "Wasser");
+        Assert.Contains("Label=Jan, Value=2\n      Label=Feb, Value=3\n      Label=Mar, Value=2\n      Label=Apr, Value=1.7", s.Replace("\r", ""));
+        Assert.Contains("lblChangeToLastMonth: -15.00 %", phone.Send("pick cboStatistic Liste"));
+        Assert.Contains("Label=30., Value=1.7", phone.Send("pick cboStatistic Monatsstatistik"));
+        Assert.Contains("Label=2024, Value=2.175", phone.Send("pick cboStatistic Jahressummen"));
+    }
+
+    [Fact]
+    public void SumAddsTheMetersMonthByMonth()
+    {
+        var phone = TwoMeters();
+        string s = Add(phone, "S", "Gas", "Wasser", bSum: true); File.WriteAllText("/tmp/p9-out.txt", phone.Output.ToString());
+        Assert.Contains("Label=Jan, Value=150\n      Label=Feb, Value=200\n      Label=Mar, Value=120\n      Label=Apr, Value=270", s.Replace("\r", ""));
+        Assert.Contains("Label=2024, Value=740", phone.Send("pick cboStatistic Jahressummen"));
+    }
+}
