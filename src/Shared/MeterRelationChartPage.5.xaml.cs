@@ -223,10 +223,9 @@ namespace Shared
                     PDF objPdf = new PDF();
                     ReadingItemViewModel objRowReading;
                     int iRowCount = StatisticValues.Count;
-                    // Only the first 36 values are used, and they are written from index 35 down
-                    // to 0, so rows appear in reverse list order.
+                    // The newest 36 values at the most, newest first.
                     if (iRowCount > 36) iRowCount = 36;
-                    for (int iRow = iRowCount - 1; iRow >= 0; iRow--)
+                    for (int iRow = StatisticValues.Count - 1; iRow >= StatisticValues.Count - iRowCount; iRow--)
                     {
                         objRowReading = StatisticValues[iRow];
                         var stMonthYear = objRowReading.ReadingTime.ToString($"MMMM yyyy");

@@ -27,10 +27,10 @@ namespace Xamarin.Forms
 
         class AndroidDeviceInfo : DeviceInfo
         {
-            // A common phone: 1080 x 1920 pixels at density 2.625.
-            public override Size PixelScreenSize => new Size(1080, 1920);
-            public override Size ScaledScreenSize => new Size(1080 / 2.625, 1920 / 2.625);
-            public override double ScalingFactor => 2.625;
+            // The stand-in screen that Android's DisplayMetrics gives, too.
+            public override Size PixelScreenSize => new Size(Stubs.StandInScreen.WidthPixels, Stubs.StandInScreen.HeightPixels);
+            public override Size ScaledScreenSize => new Size(Stubs.StandInScreen.WidthPixels / Stubs.StandInScreen.Density, Stubs.StandInScreen.HeightPixels / Stubs.StandInScreen.Density);
+            public override double ScalingFactor => Stubs.StandInScreen.Density;
         }
 
         /// <summary>No frames are drawn: each tick moves the running animations on by a second, so they end at once.</summary>

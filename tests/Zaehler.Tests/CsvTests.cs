@@ -2,14 +2,6 @@ namespace Zaehler.Tests;
 
 public class CsvTests
 {
-    // Each command in turn (Phone.Run sends only the last one); the screen after the last.
-    static string Run(Phone phone, params string[] commands)
-    {
-        string s = null;
-        foreach (string c in commands) s = phone.Send(c);
-        return s;
-    }
-
     // A CSV file the user picks, written on this machine.
     static string Csv(Phone phone, string sText)
     {
@@ -33,13 +25,13 @@ public class CsvTests
     public void ImportFromMainPagePutsASemicolonFilesRowsOnThePickedMeter()
     {
         var phone = new Phone();
-        Run(phone, "tap 3", "type txtTitle Wasser", "pick cboCategory Stromzähler", "type txtStartQuantity 1000", "tap Save");
+        phone.Run("tap 3", "type txtTitle Wasser", "pick cboCategory Stromzähler", "type txtStartQuantity 1000", "tap Save");
         string sFile = Csv(phone, "Datum;Stand;Notiz\n2024-01-31;1012.5;a\n2024-02-29;1030,25;b\n2024-03-31 07:15;1100;c\n");
         Assert.Contains("(MeterSelectPage)", phone.Send("tap \"Import readings\""));
         Assert.Contains("file: pick a file", phone.Send("select Wasser"));
-        string s = Run(phone, "file " + sFile, "pick cboTZ ;");
+        string s = phone.Run("file " + sFile, "pick cboTZ ;");
         Assert.Contains("| 2024-02-29 | 1030,25 | b", s);
-        Assert.Contains("alert: Import", Run(phone, "pick cboColReadingTime A", "pick cboColMeterQuantity B", "type txtRowsFrom 2", "tap Import"));
+        Assert.Contains("alert: Import", phone.Run("pick cboColReadingTime A", "pick cboColMeterQuantity B", "type txtRowsFrom 2", "tap Import"));
         Assert.Contains("(MainPage)", phone.Send("answer Yes"));
         Assert.Equal(new[] { "5/1 2024-01-31T00:00:00.000 1012.5 12.5", "5/1 2024-02-29T00:00:00.000 1030.25 17.75",
             "5/1 2024-03-31T07:15:00.000 1100.0 69.75" }, Readings(phone));
@@ -50,7 +42,7 @@ public class CsvTests
     {
         var phone = new Phone();
         string sFile = Csv(phone, "Zeit,Zählerstand\n2024-04-01 08:30,1150.5\n2024-05-01,1200\n");
-        Run(phone, "select Beispiel-Zähler", "tap Show", "tap \"Import readings\"", "file " + sFile, "pick cboTZ ,",
+        phone.Run("select Beispiel-Zähler", "tap Show", "tap \"Import readings\"", "file " + sFile, "pick cboTZ ,",
             "pick cboColReadingTime A", "pick cboColMeterQuantity B", "tap Import");
         // rows 1 to 3: the header row holds no date and is left out
         string s = phone.Send("answer Yes");
@@ -58,7 +50,7 @@ public class CsvTests
         Assert.Contains("1,200.00 | 49.50", s);
         Assert.Equal(new[] { "4/1 2024-04-01T08:30:00.000 1150.5 1150.5", "4/1 2024-05-01T00:00:00.000 1200.0 49.5" }, Readings(phone));
 
-        Run(phone, "back", "tap Export");
+        phone.Run("back", "tap Export");
         string sExport = Assert.Single(Exported(phone, "sdcard/Documents"));
         Assert.Contains(phone.Events, e => e.Contains("share:") && e.Contains(sExport));
         Assert.Equal(File.ReadAllText(sExport), File.ReadAllText(phone.LocalFile(Path.GetFileName(sExport))));
@@ -71,7 +63,7 @@ public class CsvTests
     public void ExportWithoutAnyMeterWritesNothing()
     {
         var phone = new Phone();
-        Run(phone, "select Beispiel-Zähler", "tap Show", "tap Delete", "answer Yes", "tap Export");
+        phone.Run("select Beispiel-Zähler", "tap Show", "tap Delete", "answer Yes", "tap Export");
         Assert.Empty(Exported(phone, "files").Concat(Exported(phone, "sdcard/Documents")));
         Assert.DoesNotContain(phone.Events, e => e.Contains("share:"));
     }
@@ -81,9 +73,9 @@ public class CsvTests
     {
         var phone = new Phone();
         string sFile = Csv(phone, "Datum;Stand\nkein Datum;1000\n2024-06-01;xyz\n;\n");
-        string s = Run(phone, "select Beispiel-Zähler", "tap Show", "tap \"Import readings\"", "file " + sFile, "tap Import");
+        string s = phone.Run("select Beispiel-Zähler", "tap Show", "tap \"Import readings\"", "file " + sFile, "tap Import");
         Assert.Contains("Bitte geben Sie ein Spalten-Trennzeichen ein.", s);
-        s = Run(phone, "answer OK", "pick cboTZ ;", "pick cboColReadingTime A", "pick cboColMeterQuantity B", "tap Import", "answer Yes");
+        s = phone.Run("answer OK", "pick cboTZ ;", "pick cboColReadingTime A", "pick cboColMeterQuantity B", "tap Import", "answer Yes");
         // nothing imported: the page stays open with the rows
         Assert.Contains("(MeterReadingImportPage)", s);
         Assert.Contains("| 2024-06-01 | xyz", s);

@@ -2,14 +2,6 @@ namespace Zaehler.Tests;
 
 public class MetersTests
 {
-    // Phone.Run sends only the last command (Select(...).Last() on an array runs the selector once), so each is sent here.
-    static string Run(Phone phone, params string[] commands)
-    {
-        string s = null;
-        foreach (string c in commands) s = phone.Send(c);
-        return s;
-    }
-
     static List<string> Query(Phone phone, string sSql)
     {
         var db = new SQLite.SQLiteConnection(phone.LocalFile("Zaehler.db3"), false);
@@ -30,7 +22,7 @@ public class MetersTests
     }
 
     static string AddMeter(Phone phone, string sTitle) =>
-        Run(phone, "tap 3", "type txtTitle " + sTitle, "pick cboCategory Stromzähler", "type txtStartQuantity 10", "tap Save");
+        phone.Run("tap 3", "type txtTitle " + sTitle, "pick cboCategory Stromzähler", "type txtStartQuantity 10", "tap Save");
 
     [Fact]
     public void TreeExpandsCollapsesAndSelectionEnablesShowAndReportsForAMeterOnly()
@@ -46,11 +38,11 @@ public class MetersTests
     public void AddStoresMeterWithNewTypeNewGroupAndFirstVersion()
     {
         var phone = new Phone();
-        Run(phone, "tap 3", "type txtTitle Wasser", "pick cboCategory 2", "type txtCategory Wasserzähler", "type txtStartQuantity 12.5",
+        phone.Run("tap 3", "type txtTitle Wasser", "pick cboCategory 2", "type txtCategory Wasserzähler", "type txtStartQuantity 12.5",
             "type txtMeterNr W-77", "date dprInstallTime 2024-01-15", "time tprInstallTime 08:30", "pick cboCountDirection 2");
         Assert.Contains("(MeterGroupEditPage)", phone.Send("pick cboGroup 2"));
-        Assert.Contains("picker cboGroup: Keller ", Run(phone, "type txtTitle Keller", "tap Save"));
-        string s = Run(phone, "type txtDescription Kalt", "tap Save");
+        Assert.Contains("picker cboGroup: Keller ", phone.Run("type txtTitle Keller", "tap Save"));
+        string s = phone.Run("type txtDescription Kalt", "tap Save");
         Assert.Contains("[11] Keller", s);
         Assert.Contains("[12] Wasser", s);
         Assert.Equal("Wasser|Wasserzähler|Kalt|1|Keller", Query(phone, "SELECT m.Title||'|'||Category||'|'||m.Description||'|'||CountDesc||'|'||g.Title FROM MeterMaster_T m JOIN MeterGroup_T g ON g.Group_ID = m.Group_ID WHERE Meter_Id = 5").Single());
@@ -61,11 +53,11 @@ public class MetersTests
     public void ValidationRefusesMissingNameMissingTypeAndStartQuantityThatIsNoNumber()
     {
         var phone = new Phone();
-        Run(phone, "tap 3", "type txtStartQuantity 10");
+        phone.Run("tap 3", "type txtStartQuantity 10");
         Assert.Contains("Bitte geben Sie einen Zählernamen ein.", phone.Send("tap Save"));
-        Run(phone, "answer OK", "type txtTitle Strom");
+        phone.Run("answer OK", "type txtTitle Strom");
         Assert.Contains("Bitte legen Sie den Zählertyp fest.", phone.Send("tap Save"));
-        Run(phone, "answer OK", "pick cboCategory Stromzähler", "type txtStartQuantity abc");
+        phone.Run("answer OK", "pick cboCategory Stromzähler", "type txtStartQuantity abc");
         Assert.Contains("Bitte geben Sie eine gültige Zahl ein.", phone.Send("tap Save"));
         Assert.Contains("(MeterMasterEditPage)", phone.Send("answer OK"));
         Assert.Equal("1", Query(phone, "SELECT count(*) FROM MeterMaster_T").Single());
@@ -75,10 +67,10 @@ public class MetersTests
     public void EditSavesAndBackWithChangesAsksWhetherToSave()
     {
         var phone = new Phone();
-        Run(phone, "select Beispiel-Zähler", "tap Show");
+        phone.Run("select Beispiel-Zähler", "tap Show");
         Assert.Contains("(MeterMasterEditPage)", phone.Send("tap Edit"));
-        Assert.Contains("(MeterReadingsPage)", Run(phone, "type txtMeterNr X-1", "tap Save"));
-        Run(phone, "tap Edit", "type txtTitle Strom Haus");
+        Assert.Contains("(MeterReadingsPage)", phone.Run("type txtMeterNr X-1", "tap Save"));
+        phone.Run("tap Edit", "type txtTitle Strom Haus");
         Assert.Contains("Wollen Sie Ihre Änderungen speichern?", phone.Send("back"));
         Assert.Contains("==== Strom Haus ====", phone.Send("answer Yes"));
         Assert.Equal("Strom Haus|X-1", Query(phone, "SELECT Title||'|'||MeterNr FROM MeterMaster_T JOIN MeterVersion_T USING (Meter_Id)").Single());
@@ -89,7 +81,7 @@ public class MetersTests
     {
         var phone = new Phone();
         // three new groups A2..A4: A4 has the id of the example meter (4) and comes before it in the tree
-        Run(phone, "tap 3", "pick cboGroup 2", "type txtTitle A2", "tap Save", "pick cboGroup 2", "type txtTitle A3", "tap Save",
+        phone.Run("tap 3", "pick cboGroup 2", "type txtTitle A2", "tap Save", "pick cboGroup 2", "type txtTitle A3", "tap Save",
             "pick cboGroup 2", "type txtTitle A4", "tap Save", "tap Cancel", "select Beispiel-Zähler", "tap Show");
         Assert.Contains("Wollen Sie 'Beispiel-Zähler' wirklich löschen?", phone.Send("tap Delete"));
         string s = phone.Send("answer Yes");
@@ -102,12 +94,12 @@ public class MetersTests
     public void GroupsSaveAddDeleteAndRefuseAUsedName()
     {
         var phone = new Phone();
-        Assert.Contains("(MeterGroupEditPage)", Run(phone, "select Gruppe 1", "tap 1"));
-        Assert.Contains("[9] Haus ", Run(phone, "type txtTitle Haus", "type txtDescription EG", "tap Save"));
-        Run(phone, "tap 3", "pick cboGroup 2", "type txtTitle Haus");
+        Assert.Contains("(MeterGroupEditPage)", phone.Run("select Gruppe 1", "tap 1"));
+        Assert.Contains("[9] Haus ", phone.Run("type txtTitle Haus", "type txtDescription EG", "tap Save"));
+        phone.Run("tap 3", "pick cboGroup 2", "type txtTitle Haus");
         Assert.Contains("A group named 'Haus' already exists.", phone.Send("tap Save"));
-        Assert.Contains("[9] Garage ", Run(phone, "answer OK", "type txtTitle Garage", "tap Save", "tap Cancel"));
-        Assert.Contains("Do you really want to delete group 'Garage'", Run(phone, "select Garage", "tap 1", "tap Delete"));
+        Assert.Contains("[9] Garage ", phone.Run("answer OK", "type txtTitle Garage", "tap Save", "tap Cancel"));
+        Assert.Contains("Do you really want to delete group 'Garage'", phone.Run("select Garage", "tap 1", "tap Delete"));
         Assert.DoesNotContain("Garage", phone.Send("answer Yes"));
         Assert.Equal(new[] { "Haus|EG|", "Garage||x" }, Query(phone, "SELECT Title||'|'||ifnull(Description,'')||'|'||ifnull(substr(DELETION_TIME,1,0)||'x','') FROM MeterGroup_T ORDER BY Group_ID"));
     }
@@ -116,21 +108,21 @@ public class MetersTests
     public void PicturesFromCameraAndAlbumReachTheFileTableAndTheViewer()
     {
         var phone = new Phone();
-        Run(phone, "tap 3", "type txtTitle Gas", "pick cboCategory Stromzähler", "type txtStartQuantity 3");
+        phone.Run("tap 3", "type txtTitle Gas", "pick cboCategory Stromzähler", "type txtStartQuantity 3");
         Assert.Contains("(ImageSelectPage)", phone.Send("tap Set picture"));
-        Run(phone, "tap abbTakePicture", "photo " + Picture(phone, 40, 30), "tap Save", "select Gas", "tap Show");
+        phone.Run("tap abbTakePicture", "photo " + Picture(phone, 40, 30), "tap Save", "select Gas", "tap Show");
         string sPhoto = Query(phone, "SELECT Filename FROM File_SYS_T").Single();
         Assert.Equal("ms-appdata:///local/" + sPhoto, Query(phone, "SELECT ImagePath FROM MeterMaster_T WHERE Meter_Id = 5").Single());
         Assert.Contains("==== Gas ====  (ImageViewPage)\n  image imgImage (pinch to zoom): " + phone.LocalFile(sPhoto), phone.Send("tap imgImagePath").Replace("\r", ""));
         Thread.Sleep(1100); // the app names pictures by the second
-        Run(phone, "back", "tap Edit", "tap imgImagePath x2", "tap abbSelectFromAlbum", "photo " + Picture(phone, 3000, 1000), "tap Save");
+        phone.Run("back", "tap Edit", "tap imgImagePath x2", "tap abbSelectFromAlbum", "photo " + Picture(phone, 3000, 1000), "tap Save");
         string sAlbum = Query(phone, "SELECT Filename FROM File_SYS_T").Single();  // the replaced photo left the table
         Assert.NotEqual(sPhoto, sAlbum);
         byte[] b = File.ReadAllBytes(phone.LocalFile(sAlbum));
         int i = 2;
         while (b[i + 1] != 0xC0 && b[i + 1] != 0xC2) i += 2 + (b[i + 2] << 8 | b[i + 3]);
         Assert.Equal((2048, 682), (b[i + 7] << 8 | b[i + 8], b[i + 5] << 8 | b[i + 6])); // scaled to the 2048 the meter page asks
-        Run(phone, "tap Edit", "tap Set picture", "tap abbRemove", "tap Save");
+        phone.Run("tap Edit", "tap Set picture", "tap abbRemove", "tap Save");
         Assert.Empty(Query(phone, "SELECT Filename FROM File_SYS_T"));
         Assert.Equal("ms-appdata:///local/DefaultMeter.png", Query(phone, "SELECT ImagePath FROM MeterMaster_T WHERE Meter_Id = 5").Single());
     }

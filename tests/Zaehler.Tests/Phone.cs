@@ -59,7 +59,7 @@ public sealed class Phone
     /// <summary>Several commands; the screen after the last.</summary>
     public string Run(params string[] commands)
     {
-        string sScreen = Screen;
+        string sScreen = null;
         foreach (string sCommand in commands)
             sScreen = Send(sCommand);
         return sScreen;

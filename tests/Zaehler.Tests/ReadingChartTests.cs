@@ -29,7 +29,7 @@ public class ReadingChartTests
         string.Join(" | ", sScreen.Split("    series ").Skip(1).Select(s => string.Join(" ", Regex.Matches(s, @"Label=([^,]+), Value=(\S+)").Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value))));
 
     // The PDF's pages, its text streams (Latin-1) and the pixels of its image, if any.
-    static (int iPages, string sText, byte[] image) Pdf(string sFile)
+    internal static (int iPages, string sText, byte[] image) Pdf(string sFile)
     {
         byte[] b = File.ReadAllBytes(sFile), image = null;
         string s = Encoding.Latin1.GetString(b), sText = "";

@@ -6,23 +6,15 @@ public class ReadingsTests
     static Phone MeterPage(bool purchased = false, string sStart = "100", string sDirection = "1")
     {
         var phone = new Phone(purchased);
-        Run(phone, "tap 3", "type txtTitle Wasser", "pick cboCategory Stromzähler", "type txtStartQuantity " + sStart,
+        phone.Run("tap 3", "type txtTitle Wasser", "pick cboCategory Stromzähler", "type txtStartQuantity " + sStart,
             "date dprInstallTime 2024-01-01", "time tprInstallTime 08:00", "pick cboCountDirection " + sDirection, "tap Save",
             "select Wasser", "tap Show");
         return phone;
     }
 
-    // Phone.Run sends only the last command (Select(Send).Last() on an array runs the selector for the last item only).
-    static string Run(Phone phone, params string[] commands)
-    {
-        string s = null;
-        foreach (string c in commands) s = phone.Send(c);
-        return s;
-    }
-
     // From the readings page: Add, quantity, date (10:00), Save; the screen after.
     static string Add(Phone phone, string sQuantity, string sDate) =>
-        Run(phone, "tap Add", "type txtMeterQuantity " + sQuantity, "date dprReadingTime " + sDate, "time tprReadingTime 10:00", "tap Save");
+        phone.Run("tap Add", "type txtMeterQuantity " + sQuantity, "date dprReadingTime " + sDate, "time tprReadingTime 10:00", "tap Save");
 
     // Quantity:consumption of the meter's live readings in time order, from the database.
     static string Chain(Phone phone)
@@ -36,9 +28,9 @@ public class ReadingsTests
     public void ShowListsTheMetersReadingsNewestFirst()
     {
         var phone = MeterPage();
-        Run(phone, "back", "tap Wasser:2", "type txtMeterQuantity 150", "date dprReadingTime 2024-02-01", "tap Save",
+        phone.Run("back", "tap Wasser:2", "type txtMeterQuantity 150", "date dprReadingTime 2024-02-01", "tap Save",
             "tap Wasser:2", "type txtMeterQuantity 170", "date dprReadingTime 2024-03-01", "tap Save");
-        string s = Run(phone, "select Wasser", "tap Show");
+        string s = phone.Run("select Wasser", "tap Show");
         Assert.Contains("==== Wasser ====  (MeterReadingsPage)", s);
         Assert.Contains("Start quantity: 100", s);
         Assert.Matches(@"\[9\] 03/01/2024 \d\d:\d\d \| 1 \| 170.00 \| 20.00\s+\[10\] 02/01/2024 \d\d:\d\d \| 1 \| 150.00 \| 50.00", s);
@@ -49,7 +41,7 @@ public class ReadingsTests
     {
         var phone = MeterPage();
         Assert.Contains("(MeterReadingEditPage)", phone.Send("tap Add"));
-        string s = Run(phone, "type txtMeterQuantity 150.5", "date dprReadingTime 2024-02-01", "time tprReadingTime 10:00", "tap Save");
+        string s = phone.Run("type txtMeterQuantity 150.5", "date dprReadingTime 2024-02-01", "time tprReadingTime 10:00", "tap Save");
         Assert.Contains("(MeterReadingsPage)", s);
         Assert.Contains("[9] 02/01/2024 10:00 | 1 | 150.50 | 50.50", s);
         Assert.Equal("150.5:50.5", Chain(phone));
@@ -62,7 +54,7 @@ public class ReadingsTests
         Add(phone, "150", "2024-02-01");
         Add(phone, "170", "2024-03-01");
         Assert.Contains("entry txtMeterQuantity: \"150\"", phone.Send("select 10"));
-        string s = Run(phone, "type txtMeterQuantity 140", "tap Save");
+        string s = phone.Run("type txtMeterQuantity 140", "tap Save");
         Assert.Contains("[9] 03/01/2024 10:00 | 1 | 170.00 | 30.00", s);
         Assert.Contains("[10] 02/01/2024 10:00 | 1 | 140.00 | 40.00", s);
     }
@@ -73,7 +65,7 @@ public class ReadingsTests
         var phone = MeterPage();
         Add(phone, "150", "2024-02-01");
         Add(phone, "170", "2024-03-01");
-        string s = Run(phone, "select 10", "tap Delete");
+        string s = phone.Run("select 10", "tap Delete");
         Assert.Contains("Do you really want to delete this reading (quantity 150) of meter 'Wasser'?", s);
         s = phone.Send("answer Yes");
         Assert.Contains("[9] 03/01/2024 10:00 | 1 | 170.00 | 70.00", s);
@@ -88,12 +80,12 @@ public class ReadingsTests
         Add(phone, "170", "2024-03-01");
         phone.Send("tap Add");
         Assert.Contains("Bitte geben Sie einen Zählerstand ein.", phone.Send("tap Save"));
-        Assert.Contains("Bitte geben Sie eine gültige Zahl ein.", Run(phone, "answer OK", "type txtMeterQuantity abc", "tap Save"));
-        Assert.Contains("Es gibt bereits eine Zählerablesung mit dieser Ablesezeit.", Run(phone, "answer OK", "type txtMeterQuantity 160", "date dprReadingTime 2024-02-01", "time tprReadingTime 10:00", "tap Save"));
-        Assert.Contains("Die Ablesezeit darf nicht vor dem Einbauzeitpunkt (01/01/2024 08:00:00) liegen.", Run(phone, "answer OK", "date dprReadingTime 2023-12-01", "tap Save"));
-        Assert.Contains("nicht niedriger sein als beim Einbau des Zählers (100)", Run(phone, "answer OK", "date dprReadingTime 2024-01-15", "type txtMeterQuantity 90", "tap Save"));
-        Assert.Contains("nicht niedriger sein als bei der vorherigen Ablesung (150)", Run(phone, "answer OK", "date dprReadingTime 2024-02-15", "type txtMeterQuantity 140", "tap Save"));
-        Assert.Contains("nicht höher sein als bei der nachfolgenden Ablesung (170)", Run(phone, "answer OK", "type txtMeterQuantity 180", "tap Save"));
+        Assert.Contains("Bitte geben Sie eine gültige Zahl ein.", phone.Run("answer OK", "type txtMeterQuantity abc", "tap Save"));
+        Assert.Contains("Es gibt bereits eine Zählerablesung mit dieser Ablesezeit.", phone.Run("answer OK", "type txtMeterQuantity 160", "date dprReadingTime 2024-02-01", "time tprReadingTime 10:00", "tap Save"));
+        Assert.Contains("Die Ablesezeit darf nicht vor dem Einbauzeitpunkt (01/01/2024 08:00:00) liegen.", phone.Run("answer OK", "date dprReadingTime 2023-12-01", "tap Save"));
+        Assert.Contains("nicht niedriger sein als beim Einbau des Zählers (100)", phone.Run("answer OK", "date dprReadingTime 2024-01-15", "type txtMeterQuantity 90", "tap Save"));
+        Assert.Contains("nicht niedriger sein als bei der vorherigen Ablesung (150)", phone.Run("answer OK", "date dprReadingTime 2024-02-15", "type txtMeterQuantity 140", "tap Save"));
+        Assert.Contains("nicht höher sein als bei der nachfolgenden Ablesung (170)", phone.Run("answer OK", "type txtMeterQuantity 180", "tap Save"));
         Assert.Contains("(MeterReadingEditPage)", phone.Send("answer OK"));
         Assert.Equal("150.0:50.0 170.0:20.0", Chain(phone));
     }
@@ -105,8 +97,8 @@ public class ReadingsTests
         Assert.Contains("| 1 | 900.00 | 100.00", Add(phone, "900", "2024-02-01"));
         Add(phone, "800", "2024-03-01");
         Assert.Contains("nicht höher sein als der Anfangsstand (1000)", Add(phone, "1100", "2024-01-15"));
-        Assert.Contains("nicht höher sein als bei der vorherigen Ablesung (900)", Run(phone, "answer OK", "type txtMeterQuantity 950", "date dprReadingTime 2024-02-15", "tap Save"));
-        Assert.Contains("nicht niedriger sein als bei der nachfolgenden Ablesung (800)", Run(phone, "answer OK", "type txtMeterQuantity 700", "tap Save"));
+        Assert.Contains("nicht höher sein als bei der vorherigen Ablesung (900)", phone.Run("answer OK", "type txtMeterQuantity 950", "date dprReadingTime 2024-02-15", "tap Save"));
+        Assert.Contains("nicht niedriger sein als bei der nachfolgenden Ablesung (800)", phone.Run("answer OK", "type txtMeterQuantity 700", "tap Save"));
         phone.Send("answer OK");
         Assert.Equal("900.0:-100.0 800.0:-100.0", Chain(phone));
     }
@@ -116,9 +108,9 @@ public class ReadingsTests
     {
         var phone = MeterPage();
         Add(phone, "170", "2024-03-01");
-        Run(phone, "tap \"Meter replacement\"", "tap Add", "type txtStartQuantity 5", "date dprInstallTime 2024-04-01", "time tprInstallTime 00:00", "tap Save", "back");
+        phone.Run("tap \"Meter replacement\"", "tap Add", "type txtStartQuantity 5", "date dprInstallTime 2024-04-01", "time tprInstallTime 00:00", "tap Save", "back");
         Assert.Contains("| 2 | 25.00 | 20.00", Add(phone, "25", "2024-05-01"));
-        string s = Run(phone, "select 10", "date dprReadingTime 2024-04-15", "tap Save");
+        string s = phone.Run("select 10", "date dprReadingTime 2024-04-15", "tap Save");
         Assert.Contains("Die Ablesezeit muss vor dem Zeitpunkt des Zählerwechsels (04/01/2024 00:00:00) liegen.", s);
     }
 
@@ -126,13 +118,13 @@ public class ReadingsTests
     public void TheFlashlightLightsANewReadingOnlyAndGoesOffOnLeaving()
     {
         var phone = MeterPage();
-        Run(phone, "tap Settings", "toggle optFlashlight", "back");
+        phone.Run("tap Settings", "toggle optFlashlight", "back");
         phone.Send("tap Add");
         Assert.Equal("flashlight: on", phone.Events.Last());
         phone.Send("tap Cancel");
         Assert.Equal("flashlight: off", phone.Events.Last());
         Add(phone, "150", "2024-02-01");
-        Run(phone, "select 9", "back");
+        phone.Run("select 9", "back");
         Assert.Equal(4, phone.Events.Count(e => e.StartsWith("flashlight")));
     }
 
@@ -159,11 +151,11 @@ public class ReadingsTests
         Add(phone, "200", "2024-04-01");
         Add(phone, "160", "2024-02-15");
         Assert.Equal("150.0:50.0 160.0:10.0 170.0:10.0 200.0:30.0", Chain(phone));
-        Run(phone, "select 12", "type txtMeterQuantity 140", "tap Save");
+        phone.Run("select 12", "type txtMeterQuantity 140", "tap Save");
         Assert.Equal("140.0:40.0 160.0:20.0 170.0:10.0 200.0:30.0", Chain(phone));
-        Run(phone, "select 12", "tap Delete", "answer Yes");
+        phone.Run("select 12", "tap Delete", "answer Yes");
         Assert.Equal("160.0:60.0 170.0:10.0 200.0:30.0", Chain(phone));
-        Run(phone, "select 10", "tap Delete", "answer Yes");
+        phone.Run("select 10", "tap Delete", "answer Yes");
         Assert.Equal("160.0:60.0 200.0:40.0", Chain(phone));
     }
 
@@ -171,7 +163,7 @@ public class ReadingsTests
     public void AfterTenReadingsTheTrialOffersThePurchaseAndNoReadingPage()
     {
         var phone = MeterPage();
-        Run(phone, "back", "tap Beispiel-Zähler:2", "type txtMeterQuantity 5", "date dprReadingTime 2030-01-01", "tap Save", "select Wasser", "tap Show");
+        phone.Run("back", "tap Beispiel-Zähler:2", "type txtMeterQuantity 5", "date dprReadingTime 2030-01-01", "tap Save", "select Wasser", "tap Show");
         for (int i = 1; i <= 10; i++)
             Assert.Contains("(MeterReadingsPage)", Add(phone, (100 + i * 10).ToString(), $"2024-02-{i:00}"));
         string s = phone.Send("tap Add");
@@ -180,7 +172,7 @@ public class ReadingsTests
         s = phone.Send("answer Yes");
         Assert.Contains("No Internet", phone.Events.Last());
         Assert.Contains("(MeterReadingsPage)", s);
-        Assert.Contains("Buy the app?", Run(phone, "back", "tap Wasser:2"));
+        Assert.Contains("Buy the app?", phone.Run("back", "tap Wasser:2"));
         Assert.DoesNotContain("(MeterReadingEditPage)", phone.Send("answer No"));
     }
 }

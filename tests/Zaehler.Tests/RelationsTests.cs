@@ -16,25 +16,17 @@ public class RelationsTests
 
     static void Meter(Phone phone, string sName, params int[] readings)
     {
-        Run(phone, "tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+        phone.Run("tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
             "date dprInstallTime 2024-01-01", "time tprInstallTime 00:00", "tap Save", $"select {sName}", "tap Show");
         for (int i = 0; i < readings.Length; i++)
-            Run(phone, "tap Add", $"type txtMeterQuantity {readings[i]}", $"date dprReadingTime 2024-{i + 2:00}-01", "time tprReadingTime 00:00", "tap Save");
+            phone.Run("tap Add", $"type txtMeterQuantity {readings[i]}", $"date dprReadingTime 2024-{i + 2:00}-01", "time tprReadingTime 00:00", "tap Save");
         phone.Send("back");
     }
 
     // Adds a relation from the list page; with bSum the second meter goes to 1b, else to the divisor.
     static string Add(Phone phone, string sTitle, string sMeter1, string sMeter2, bool bSum = false) =>
-        Run(phone, "tap Relations", "tap abbNew", $"type txtTitle {sTitle}", "pick cboType " + (bSum ? "Sum" : "Quotient"),
+        phone.Run("tap Relations", "tap abbNew", $"type txtTitle {sTitle}", "pick cboType " + (bSum ? "Sum" : "Quotient"),
             $"pick cboMeter1_Id {sMeter1}", $"pick {(bSum ? "cboMeter1b_Id" : "cboMeter2_Id")} {sMeter2}", "type txtDescription Note", "tap Save");
-
-    // Phone.Run sends only the last command (Select(...).Last() skips the others), so each is sent here.
-    static string Run(Phone phone, params string[] commands)
-    {
-        string s = null;
-        foreach (string c in commands) s = phone.Send(c);
-        return s;
-    }
 
     static int Relations(Phone phone)
     {
@@ -56,13 +48,13 @@ public class RelationsTests
     public void AddShowsMissingTitleAndMeterAndSavesOnlyWhenComplete()
     {
         var phone = TwoMeters();
-        Run(phone, "tap Relations", "tap abbNew");
+        phone.Run("tap Relations", "tap abbNew");
         Assert.Contains("Bitte geben Sie einen Namen ein.", phone.Send("tap Save"));
-        Run(phone, "answer OK", "type txtTitle S", "pick cboType Sum");
+        phone.Run("answer OK", "type txtTitle S", "pick cboType Sum");
         Assert.DoesNotContain("cboMeter2_Id", phone.Screen);
-        Assert.Contains("Bitte legen Sie einen Zähler fest.", Run(phone, "pick cboMeter1_Id Gas", "tap Save"));
+        Assert.Contains("Bitte legen Sie einen Zähler fest.", phone.Run("pick cboMeter1_Id Gas", "tap Save"));
         Assert.Equal(0, Relations(phone));
-        string s = Run(phone, "answer OK", "pick cboMeter1b_Id Wasser", "tap Save");
+        string s = phone.Run("answer OK", "pick cboMeter1b_Id Wasser", "tap Save");
         Assert.Contains("==== S ====  (MeterRelationChartPage)", s);
         Assert.Equal(1, Relations(phone));
         Assert.Contains("S | Gas + Wasser", phone.Send("back"));
@@ -73,7 +65,7 @@ public class RelationsTests
     {
         var phone = TwoMeters();
         Add(phone, "Q", "Gas", "Wasser");
-        string s = Run(phone, "back", "select Q");
+        string s = phone.Run("back", "select Q");
         Assert.Contains("(MeterRelationChartPage)", s);
         Assert.Contains("Relations *  [3] Edit", s);
         Assert.Contains("cboMeter2_Id: Wasser", phone.Send("tab Edit"));
@@ -84,7 +76,7 @@ public class RelationsTests
     {
         var phone = TwoMeters();
         Add(phone, "Q", "Gas", "Wasser");
-        string s = Run(phone, "tab Edit", "type txtTitle Q2", "pick cboMeter1_Id Wasser", "pick cboMeter2_Id Gas", "tap Save");
+        string s = phone.Run("tab Edit", "type txtTitle Q2", "pick cboMeter1_Id Wasser", "pick cboMeter2_Id Gas", "tap Save");
         Assert.Contains("==== Q2 ====  (MeterRelationChartPage)", s);
         Assert.Contains("Label=Apr, Value=0.59", s);
         Assert.Contains("Q2 | Wasser | Gas | Note", phone.Send("back"));
@@ -95,7 +87,7 @@ public class RelationsTests
     {
         var phone = TwoMeters();
         Add(phone, "Q", "Gas", "Wasser");
-        Assert.Contains("Wollen Sie 'Q' wirklich löschen?", Run(phone, "tab Edit", "tap abbDelete"));
+        Assert.Contains("Wollen Sie 'Q' wirklich löschen?", phone.Run("tab Edit", "tap abbDelete"));
         string s = phone.Send("answer Yes");
         Assert.Contains("(MeterRelationsPage)", s);
         Assert.DoesNotContain("Q | Gas", s);
@@ -108,10 +100,27 @@ public class RelationsTests
         var phone = TwoMeters();
         Add(phone, "Q", "Gas", "Wasser");
         phone.Send("tap abbCreatePDF");
-        Run(phone, "pick cboStatistic Liste", "tap abbCreatePDF");
+        phone.Run("pick cboStatistic Liste", "tap abbCreatePDF");
         Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Letzte 12 Monate.pdf")));
         Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Liste.pdf")));
         Assert.Contains(phone.Events, e => e.Contains("Q Liste.pdf"));
+    }
+
+    [Fact]
+    public void ListPdfHasTheNewest36MonthsNewestFirst()
+    {
+        // Wasser read every 4 months from Dec 2022 on: 44 months to July 2026.
+        var phone = new Phone(purchased: true);
+        phone.Run("tap 3", "type txtTitle Wasser", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+            "date dprInstallTime 2022-12-01", "time tprInstallTime 00:00", "tap Save", "select Wasser", "tap Show");
+        for (int i = 1; i <= 11; i++)
+            phone.Run("tap Add", $"type txtMeterQuantity {100 * i}", "date dprReadingTime " + new DateTime(2022, 12, 1).AddMonths(4 * i).ToString("yyyy-MM-dd"), "time tprReadingTime 00:00", "tap Save");
+        phone.Run("back", "tap Relations", "tap abbNew", "type txtTitle S", "pick cboType Sum", "pick cboMeter1_Id Wasser",
+            "pick cboMeter1b_Id Beispiel-Zähler", "tap Save", "pick cboStatistic Liste", "tap abbCreatePDF");
+        string sText = ReadingChartTests.Pdf(phone.LocalFile("S Liste.pdf")).sText;
+        var rows = System.Text.RegularExpressions.Regex.Matches(sText, @"\((\w+ \d{4}) ").Select(m => m.Groups[1].Value).ToList();
+        Assert.Equal(36, rows.Count);
+        Assert.Equal(("July 2026", "August 2023"), (rows[0], rows[35]));
     }
 
     // Gas / Wasser month by month, the first common month (January) included; the list shows the

@@ -9,27 +9,19 @@ public class VersionsTests
     static Phone Meter(string sDirection = "Ascending", string sStart = "100", params string[] readings)
     {
         var phone = new Phone();
-        Run(phone, "tap \"Zähler erfassen\"", "type txtTitle Wasser", "pick cboCategory Stromzähler",
+        phone.Run("tap \"Zähler erfassen\"", "type txtTitle Wasser", "pick cboCategory Stromzähler",
             "type txtStartQuantity " + sStart, "type txtMeterNr A1", "date dprInstallTime 2024-01-01",
             "time tprInstallTime 08:00", "pick cboCountDirection " + sDirection, "pick cboGroup Gruppe 1",
             "tap Save", "select Wasser", "tap Show");
         foreach (string[] r in (readings.Length == 0 ? new[] { "150 2024-03-01", "200 2024-06-01" } : readings).Select(s => s.Split(' ')))
-            Run(phone, "tap Add", "type txtMeterQuantity " + r[0], "date dprReadingTime " + r[1], "time tprReadingTime 09:00", "tap Save");
+            phone.Run("tap Add", "type txtMeterQuantity " + r[0], "date dprReadingTime " + r[1], "time tprReadingTime 09:00", "tap Save");
         Assert.Contains("(MeterVersionsPage)", phone.Send("tap \"Meter replacement\""));
         return phone;
     }
 
     // The meter is replaced on 2024-07-01 10:00 by meter no. B2 starting at 0; back on the versions page.
-    static string AddVersion(Phone phone) => Run(phone, "tap Add", "type txtMeterNr B2", "type txtStartQuantity 0",
+    static string AddVersion(Phone phone) => phone.Run("tap Add", "type txtMeterNr B2", "type txtStartQuantity 0",
         "date dprInstallTime 2024-07-01", "time tprInstallTime 10:00", "tap Save");
-
-    // Phone.Run sends only the last command (Select(...).Last() on an array runs the selector once), so: each in turn.
-    static string Run(Phone phone, params string[] commands)
-    {
-        string s = null;
-        foreach (string c in commands) s = phone.Send(c);
-        return s;
-    }
 
     static string[] Rows(string sScreen) => Regex.Matches(sScreen, @"^    \[\d+\] (.*)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
 
@@ -69,7 +61,7 @@ public class VersionsTests
         var phone = Meter();
         string s = phone.Send("select 3");
         Assert.DoesNotContain("Delete", s);
-        s = Run(phone, "type txtMeterNr A1x", "type txtStartQuantity 90", "tap Save");
+        s = phone.Run("type txtMeterNr A1x", "type txtStartQuantity 90", "tap Save");
         Assert.Equal(new[] { "1 | A1x | 01/01/2024 08:00 | 90.00" }, Rows(s));
         Assert.Contains("03/01/2024 09:00 | 1 | 150.00 | 60.00", Rows(phone.Send("back")));
     }
@@ -83,8 +75,8 @@ public class VersionsTests
         phone.Send("tap Cancel");
         Assert.Contains("Delete", phone.Send("select 3"));
         Assert.Contains("Do you really want to delete version 2 of meter 'Wasser'?", phone.Send("tap Delete"));
-        Assert.Equal(2, Rows(Run(phone, "answer No", "tap Cancel")).Length);
-        string s = Run(phone, "select 3", "tap Delete", "answer Yes");
+        Assert.Equal(2, Rows(phone.Run("answer No", "tap Cancel")).Length);
+        string s = phone.Run("select 3", "tap Delete", "answer Yes");
         Assert.Equal(new[] { "1 | A1 | 01/01/2024 08:00 | 100.00" }, Rows(s));
     }
 
@@ -96,7 +88,7 @@ public class VersionsTests
         Assert.Contains("Bitte geben Sie einen Zählerstand ein.", SaveRefused(phone));
         phone.Send("type txtStartQuantity abc");
         Assert.Contains("Bitte geben Sie eine gültige Zahl ein.", SaveRefused(phone));
-        Run(phone, "type txtStartQuantity 0", "date dprInstallTime 2023-12-01");
+        phone.Run("type txtStartQuantity 0", "date dprInstallTime 2023-12-01");
         Assert.Contains("nach dem Einbauzeitpunkt der vorherigen Zählerversion (01/01/2024 08:00:00)", SaveRefused(phone));
         phone.Send("date dprInstallTime 2024-05-01");
         Assert.Contains("nicht vor der letzten Ablesezeit der vorherigen Zählerversion (06/01/2024 09:00:00)", SaveRefused(phone));
@@ -108,11 +100,11 @@ public class VersionsTests
     {
         var phone = Meter();
         AddVersion(phone);
-        Run(phone, "select 4", "date dprInstallTime 2024-08-01");
+        phone.Run("select 4", "date dprInstallTime 2024-08-01");
         Assert.Contains("vor dem Einbauzeitpunkt der nachfolgenden Zählerversion (07/01/2024 10:00:00)", SaveRefused(phone));
         phone.Send("date dprInstallTime 2024-04-01");
         Assert.Contains("vor der Ablesezeit der ersten Zählerablesung (03/01/2024 09:00:00)", SaveRefused(phone));
-        Run(phone, "date dprInstallTime 2024-01-01", "type txtStartQuantity 160");
+        phone.Run("date dprInstallTime 2024-01-01", "type txtStartQuantity 160");
         Assert.Contains("nicht höher sein als der Zählerstand der ersten Ablesung (150)", SaveRefused(phone));
         Assert.Contains("1 | A1 | 01/01/2024 08:00 | 100.00", Rows(phone.Send("tap Cancel")));
     }
@@ -123,7 +115,7 @@ public class VersionsTests
     public void StartQuantityFollowsTheCountDirection(string sDirection, string sMessage)
     {
         var phone = Meter(sDirection, "1000", "900 2024-03-01");
-        string s = Run(phone, "select 3", "type txtStartQuantity 800", "tap Save");
+        string s = phone.Run("select 3", "type txtStartQuantity 800", "tap Save");
         if (sMessage == null)
             Assert.Equal(new[] { "1 | A1 | 01/01/2024 08:00 | 800.00" }, Rows(s));
         else
@@ -135,8 +127,8 @@ public class VersionsTests
     {
         var phone = Meter();
         AddVersion(phone);
-        Run(phone, "back", "tap Add", "type txtMeterQuantity 210", "date dprReadingTime 2024-07-01", "time tprReadingTime 10:00", "tap Save");
-        string[] rows = Rows(Run(phone, "tap Add", "type txtMeterQuantity 5", "date dprReadingTime 2024-07-01", "time tprReadingTime 10:01", "tap Save"));
+        phone.Run("back", "tap Add", "type txtMeterQuantity 210", "date dprReadingTime 2024-07-01", "time tprReadingTime 10:00", "tap Save");
+        string[] rows = Rows(phone.Run("tap Add", "type txtMeterQuantity 5", "date dprReadingTime 2024-07-01", "time tprReadingTime 10:01", "tap Save"));
         Assert.Equal("07/01/2024 10:01 | 2 | 5.00 | 5.00", rows[0]);
         Assert.Equal("07/01/2024 10:00 | 1 | 210.00 | 10.00", rows[1]);
     }
