@@ -34,10 +34,8 @@ namespace Android.Content
         public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }
 
-        public Intent SetType(string type) { Type = type; Data = null; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent PutExtra(string name, string value) { _dicExtras[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { _dicExtras[name] = value; return this; }
         public string GetStringExtra(string name) => _dicExtras.TryGetValue(name, out object o) ? o as string : null;

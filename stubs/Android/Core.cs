@@ -120,7 +120,6 @@ namespace Android.App
     /// <summary>Starts applications and activities the way the system does.</summary>
     public class Instrumentation
     {
-        public virtual void CallApplicationOnCreate(Application app) => app.OnCreate();
         public virtual void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.CallOnCreate(icicle);
         public virtual void CallActivityOnStart(Activity activity) => activity.CallOnStart();
         public virtual void CallActivityOnResume(Activity activity) => activity.CallOnResume();

@@ -119,7 +119,6 @@ namespace Android.Graphics
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
 
-        public int ToArgb() => _iArgb;
 
         public static explicit operator int(Color color) => color._iArgb;
     }

@@ -42,13 +42,9 @@ namespace Android.Views
 
     public class ViewGroup : View
     {
-        private readonly List<View> _lstChildren = new List<View>();
-
         public ViewGroup(Context context) : base(context) { }
 
-        public int ChildCount => _lstChildren.Count;
-        public void AddView(View child) => _lstChildren.Add(child);
-        public View GetChildAt(int index) => index >= 0 && index < _lstChildren.Count ? _lstChildren[index] : null;
+        public View GetChildAt(int index) => null;
     }
 
     public class ViewConfiguration

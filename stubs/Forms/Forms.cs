@@ -13,7 +13,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
 
         public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)
         {
@@ -22,7 +21,6 @@ namespace Xamarin.Forms
             Device.info = new AndroidDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResources>();
             PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new Stubs.Fonts();
-            IsInitialized = true;
         }
 
         class AndroidDeviceInfo : DeviceInfo

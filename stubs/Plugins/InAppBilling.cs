@@ -80,8 +80,6 @@ namespace Plugin.InAppBilling
 		internal static readonly List<string> lstProductIds = new List<string>();
 
 		public static void RecordPurchase(string productId) { lock (lstProductIds) lstProductIds.Add(productId); }
-
-		public static void ClearPurchases() { lock (lstProductIds) lstProductIds.Clear(); }
 	}
 
 	public interface IInAppBillingVerifyPurchase

@@ -101,8 +101,9 @@ public class RelationsTests
         Add(phone, "Q", "Gas", "Wasser");
         phone.Send("tap abbCreatePDF");
         phone.Run("pick cboStatistic Liste", "tap abbCreatePDF");
-        Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Letzte 12 Monate.pdf")));
-        Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Liste.pdf")));
+        var chart = ReadingChartTests.Pdf(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Letzte 12 Monate.pdf"));
+        Assert.True(chart.iPages == 1 && chart.image != null && chart.sText.Contains("(Q)"));
+        Assert.Contains("(April 2024 ", ReadingChartTests.Pdf(Path.Combine(phone.Folder, "sdcard", "Documents", "Q Liste.pdf")).sText);
         Assert.Contains(phone.Events, e => e.Contains("Q Liste.pdf"));
     }
 
@@ -140,7 +141,7 @@ public class RelationsTests
     public void SumAddsTheMetersMonthByMonth()
     {
         var phone = TwoMeters();
-        string s = Add(phone, "S", "Gas", "Wasser", bSum: true); File.WriteAllText("/tmp/p9-out.txt", phone.Output.ToString());
+        string s = Add(phone, "S", "Gas", "Wasser", bSum: true);
         Assert.Contains("Label=Jan, Value=150\n      Label=Feb, Value=200\n      Label=Mar, Value=120\n      Label=Apr, Value=270", s.Replace("\r", ""));
         Assert.Contains("Label=2024, Value=740", phone.Send("pick cboStatistic Jahressummen"));
     }

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-[assembly: ResolutionGroupName("VELROREN")]
-[assembly: ExportEffect(typeof(VELROREN.Controls.UnderlineEffect), "UnderlineEffect")]
 namespace VELROREN.Controls
 {
 	public class CustomSwitch : Switch

@@ -23,7 +23,7 @@ namespace VELROREN.Data
 			try
 			{
 				await MainDataSource.PrepareDataAccess();
-				// pictures that are not in File_SYS_T yet (e.g. camera photos) are added first
+				// the local pictures of meters and groups go into File_SYS_T first
 				foreach (string sFile in await App.ViewModel.GetImageFileList())
 				{
 					string sFullPath = Path.Combine(AppGlobal.localFolderPath, sFile);
