@@ -237,18 +237,15 @@ namespace Shared
                     primaryViewModel.StatisticValues.Add(readingItemList[index]);
                     index++;
                 }
-
-                // The list is re-sorted and replaced only when copies were inserted. Items
-                // appended above otherwise stay in append order.
-                if (readingItemList.Count > 0)
-                {
-                    primaryViewModel.StatisticValues = new ObservableCollection<ReadingItemViewModel>(primaryViewModel.StatisticValues.OrderBy(x => x.ReadingTime).ToList());
-                }
             }
             catch
             {
                 // Ignored
             }
+
+            // The list is re-sorted and replaced, so the appended and inserted items stand in
+            // time order.
+            primaryViewModel.StatisticValues = new ObservableCollection<ReadingItemViewModel>(primaryViewModel.StatisticValues.OrderBy(x => x.ReadingTime).ToList());
         }
 
         /// <summary>

@@ -145,4 +145,24 @@ public class RelationsTests
         Assert.Contains("Label=Jan, Value=150\n      Label=Feb, Value=200\n      Label=Mar, Value=120\n      Label=Apr, Value=270", s.Replace("\r", ""));
         Assert.Contains("Label=2024, Value=740", phone.Send("pick cboStatistic Jahressummen"));
     }
+
+    // Nord from Dec 2024 at 1 a day, Süd from June 2023 at 2 a day, both read on 1 Dec 2026: relations whose
+    // first meter starts later than Süd. Sum years: 2023 Süd 214 days, 2024 Süd 366 + Nord 31 days, 2025 3 x 365,
+    // 2026 3 x 334 (to November); quotient (Nord + Süd) / Süd is 1 before December 2024, then 1.5.
+    [Fact]
+    public void RelationWhoseFirstMeterStartsLaterKeepsItsMonthsInTimeOrder()
+    {
+        var phone = new Phone();
+        foreach (var (sName, sInstall, iQuantity) in new[] { ("Nord", "2024-12-01", 730), ("Süd", "2023-06-01", 2558) })
+            phone.Run("tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+                $"date dprInstallTime {sInstall}", "time tprInstallTime 00:00", "tap Save", $"select {sName}", "tap Show", "tap Add",
+                $"type txtMeterQuantity {iQuantity}", "date dprReadingTime 2026-12-01", "time tprReadingTime 00:00", "tap Save", "back");
+        Add(phone, "S", "Nord", "Süd", bSum: true);
+        string s = phone.Send("pick cboStatistic Jahressummen").Replace("\r", "");
+        Assert.Contains("Label=2023, Value=428\n      Label=2024, Value=763\n      Label=2025, Value=1095\n      Label=2026, Value=1002\n", s);
+        s = phone.Run("back", "tap abbNew", "type txtTitle Q", "pick cboType Quotient", "pick cboMeter1_Id Nord", "pick cboMeter1b_Id Süd",
+            "pick cboMeter2_Id Süd", "tap Save", "pick cboStatistic Jahresstatistik", "pick dprYear 2024").Replace("\r", "");
+        Assert.Contains("Label=Jan, Value=1\n", s);
+        Assert.Contains("Label=Nov, Value=1\n      Label=Dec, Value=1.5\n", s);
+    }
 }
