@@ -92,7 +92,7 @@ namespace Android.App
         {
             if (intent.ComponentType == null)
             {
-                Stubs.StandInDevice.Show(intent.Describe());
+                ShowOtherApp(intent.Describe());
                 return null;
             }
             Activity oActivity = (Activity)System.Activator.CreateInstance(intent.ComponentType);
@@ -110,6 +110,24 @@ namespace Android.App
                 oInstrumentation.CallActivityOnResume(oActivity);
             }
             return oActivity;
+        }
+
+        /// <summary>Another app's screen (share, chooser, viewer, mail, link) covers the top activity; as the device only
+        /// shows it, the user leaves it at once: the activity pauses and resumes after the current work, as on Android.</summary>
+        internal static void ShowOtherApp(string sLine)
+        {
+            Stubs.StandInDevice.Show(sLine);
+            Stubs.StandInDevice.Post(() => Cover()());
+        }
+
+        /// <summary>Pauses the top activity while another app's screen covers it; the returned action resumes it.</summary>
+        internal static Action Cover()
+        {
+            Activity oTop = Started.Count > 0 ? Started[Started.Count - 1] : null;
+            if (oTop == null || oTop._bPaused)
+                return () => { };
+            oTop.OnPause();
+            return () => { if (oTop._bPaused && Started.Contains(oTop)) oTop.OnResume(); };
         }
 
         internal void CallOnCreate(Bundle b) => OnCreate(b);

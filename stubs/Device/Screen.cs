@@ -103,6 +103,13 @@ namespace Stubs
             finally { bUpdating = false; }
         }
 
+        /// <summary>The shown pages disappear while the activity is paused and appear again when it resumes.</summary>
+        internal static void SendShownPages(bool bAppearing)
+        {
+            foreach (Page p in bAppearing ? lstShown : Enumerable.Reverse(lstShown))
+                if (bAppearing) p.SendAppearing(); else p.SendDisappearing();
+        }
+
         static void Hook(object o)
         {
             if (!hooked.Add(o)) return;

@@ -66,12 +66,15 @@ namespace Stubs
             Output?.WriteLine("* " + sLine);
         }
 
-        /// <summary>Asks the user for a path ("file" or "photo"); null when the user cancels.</summary>
+        /// <summary>Asks the user for a path ("file" or "photo"); null when the user cancels. The chooser or camera is
+        /// another app's screen: the top activity pauses while it waits and resumes when it is answered.</summary>
         public static Task<string> Request(string sKind, string sPrompt)
         {
             var tcs = new TaskCompletionSource<string>();
+            Action resume = null;
+            Post(() => resume = Android.App.Activity.Cover());
             lock (lstDialogs)
-                lstDialogs.Add(new Dialog { Kind = sKind, Title = sPrompt, Answer = s => tcs.TrySetResult(s) });
+                lstDialogs.Add(new Dialog { Kind = sKind, Title = sPrompt, Answer = s => { tcs.TrySetResult(s); resume?.Invoke(); } });
             return tcs.Task;
         }
 

@@ -47,7 +47,7 @@ namespace Xamarin.Forms
 
             public void BeginInvokeOnMainThread(Action action) => Stubs.StandInDevice.Post(action);
             public void StartTimer(TimeSpan interval, Func<bool> callback) => Stubs.StandInDevice.StartTimer(interval, callback);
-            public void OpenUriAction(Uri uri) => Stubs.StandInDevice.Show("open: " + uri);
+            public void OpenUriAction(Uri uri) => global::Android.App.Activity.ShowOtherApp("open: " + uri);
             public void QuitApplication() => Stubs.StandInDevice.Show("quit");
             public Ticker CreateTicker() => new FastTicker();
             public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication puts the Forms app on the
-// stand-in device's screen; the activity's start, pause and resume reach the app as Start, Sleep and Resume.
+// stand-in device's screen; the activity's start, pause and resume reach the app as Start, Sleep and Resume, and the
+// shown pages as Disappearing and Appearing.
 using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
@@ -39,6 +40,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnPause();
             if (_application == null) return;
+            // AppCompat's default (SendDisappearingEventOnPause, SendAppearingEventOnResume)
+            Stubs.StandInDevice.SendShownPages(false);
             _bSlept = true;
             _application.SendSleep();
         }
@@ -49,6 +52,7 @@ namespace Xamarin.Forms.Platform.Android
             if (!_bSlept) return;
             _bSlept = false;
             _application.SendResume();
+            Stubs.StandInDevice.SendShownPages(true);
         }
     }
 }

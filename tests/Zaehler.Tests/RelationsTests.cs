@@ -82,6 +82,16 @@ public class RelationsTests
         Assert.Contains("Q2 | Wasser | Gas | Note", phone.Send("back"));
     }
 
+    // The share of the PDF pauses and resumes the app; the chart page skips only that one appearance.
+    [Fact]
+    public void EditSavedAfterAPdfShowsTheNewFiguresOnTheChartTab()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        phone.Send("tap abbCreatePDF");
+        Assert.Contains("Label=Apr, Value=0.59", phone.Run("tab Edit", "pick cboMeter1_Id Wasser", "pick cboMeter2_Id Gas", "tap Save"));
+    }
+
     [Fact]
     public void DeleteAsksThenRemovesTheRelationFromTheList()
     {
