@@ -99,8 +99,7 @@ namespace Android.App
             oActivity.Intent = intent;
             oActivity._oCaller = caller;
             oActivity._iRequestCode = requestCode;
-            if (Started.Count > 0 && !Started[Started.Count - 1]._bPaused)
-                Started[Started.Count - 1].OnPause();
+            Cover();
             Started.Add(oActivity);
             Instrumentation oInstrumentation = new Instrumentation();
             oInstrumentation.CallActivityOnCreate(oActivity, null);

@@ -76,17 +76,14 @@ public class SettingsTests
             activity = activity.GetType().GetProperty("Activity").GetValue(activity);
             activity.GetType().GetMethod("WasItemPurchased").Invoke(activity, new object[] { "full_version_1" });
         });
-        string s = phone.Screen;
-        Assert.Contains("==== Zähler ====", s);
-        Assert.Contains("Backup", s);
-        Assert.Contains("Restore", s);
-        Assert.DoesNotContain("Buy app", s);
+        AssertFullVersion(phone.Screen);
     }
 
     [Fact]
-    public void APurchaseMadeBeforeTheStartGivesTheFullVersion()
+    public void APurchaseMadeBeforeTheStartGivesTheFullVersion() => AssertFullVersion(new Phone(purchased: true).Screen);
+
+    static void AssertFullVersion(string s)
     {
-        string s = new Phone(purchased: true).Screen;
         Assert.Contains("==== Zähler ====", s);
         Assert.Contains("Backup", s);
         Assert.Contains("Restore", s);
