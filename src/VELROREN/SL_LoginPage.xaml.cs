@@ -91,9 +91,9 @@ namespace VELROREN
 		{
 			try
 			{
-				// The current-password entry is shown only when a password is stored, so its
-				// visibility stands in for that check.
-				if (txtPwd.IsVisible == true)
+				// The stored password is looked up again rather than read from the entry's
+				// visibility, which OnAppearing sets only once its own lookup has finished.
+				if (await MainDataSource.HasDbPwd())
 				{
 					IsPasswordOK = await MainDataSource.CheckDbPwd(txtPwd.Text);
 				}

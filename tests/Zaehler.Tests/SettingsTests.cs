@@ -13,7 +13,10 @@ public class SettingsTests
 
     /// <summary>Opens an app page as its caller would: made on the device's main thread, its flags set, pushed (modally or on
     /// the main page), and awaited until it closes where it offers PageClosedTask.</summary>
-    static object Open(Phone phone, string sType, bool bModal, object[] args, params (string, object)[] flags)
+    static object Open(Phone phone, string sType, bool bModal, object[] args, params (string, object)[] flags) => Open(phone, sType, bModal, args, null, flags);
+
+    /// <summary>As above; sTapAtOnce names a button the user taps as soon as the page is shown, before its OnAppearing work ends.</summary>
+    static object Open(Phone phone, string sType, bool bModal, object[] args, string sTapAtOnce, params (string, object)[] flags)
     {
         Type tApp = phone.App.GetType("VELROREN.App", true).BaseType, tPage = tApp.Assembly.GetType("Xamarin.Forms.Page", true);
         object page = null;
@@ -23,6 +26,7 @@ public class SettingsTests
             foreach (var (sName, value) in flags) page.GetType().GetField(sName).SetValue(page, value);
             object nav = tPage.GetProperty("Navigation").GetValue(tApp.GetProperty("MainPage").GetValue(tApp.GetProperty("Current").GetValue(null)));
             await (Task)nav.GetType().GetInterface("INavigation").GetMethod(bModal ? "PushModalAsync" : "PushAsync", new[] { tPage }).Invoke(nav, new[] { page });
+            if (sTapAtOnce != null) { object button = page.GetType().GetField(sTapAtOnce, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page); button.GetType().GetMethod("SendClicked").Invoke(button, null); }
             if (page.GetType().GetProperty("PageClosedTask")?.GetValue(page) is Task closed) await closed;
         });
         return page;
@@ -120,6 +124,17 @@ public class SettingsTests
         Assert.Contains("(MainPage)", phone.Run("type txtPwd abc", "toggle chkNoPwd", "tap OK"));
         Assert.True(IsPasswordOK(page));
         Assert.Equal("", DbPwd(phone));
+    }
+
+    [Fact]
+    public void LoginPageAsksForTheStoredPasswordWhenOkIsTappedAtOnce()
+    {
+        var phone = new Phone();
+        Open(phone, "VELROREN.LoginPage", true, new object[0], ("ShowNewPasswordEntry", true));
+        phone.Run("type txtPwdNew abc", "type txtPwdRepeat abc", "tap OK");
+        object page = Open(phone, "VELROREN.LoginPage", true, new object[0], "btnOK");
+        Assert.Contains("Wrong password", phone.Screen);
+        Assert.False(IsPasswordOK(page));
     }
 
     [Fact]
