@@ -113,6 +113,12 @@ namespace VELROREN
 			{
 				await CreateBackup ( ) ;
 
+				// As for the share sheet, only a file that was actually written goes to OneDrive.
+				if ( _sPath == "" )
+				{
+					return ;
+				}
+
 				// Tells the activity-result handling that this request comes from the OneDrive
 				// save screen.
 				App.ActivityResultType = ( int ) mdlConst.eOneDriveRequest.Saver ;

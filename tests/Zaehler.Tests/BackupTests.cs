@@ -116,7 +116,10 @@ public class BackupTests
     public void OneDriveSaverPutsTheNewBackupIntoTheOneDriveFolder()
     {
         var (phone, sBackup) = Saved();
-        phone.Run("tap Backup", "type txtFilename up.db3", "tap OneDrive", "answer OK");
+        string s = phone.Run("tap Backup", "type txtFilename", "tap OneDrive");  // no name: nothing is saved, nor sent to OneDrive
+        Assert.Contains("(CreateBackupPage)", s);
+        Assert.DoesNotContain("answer:", s);
+        phone.Run("type txtFilename up.db3", "tap OneDrive", "answer OK");
         string sSaved = Path.Combine(phone.Folder, "sdcard/OneDrive/up.db3");
         Assert.Contains(phone.Events, e => e == "toast: OneDrive: " + sSaved);
         Assert.Equal(Dump(phone.LocalFile("Zaehler.db3")), Dump(sSaved));
