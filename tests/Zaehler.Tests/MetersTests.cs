@@ -112,6 +112,7 @@ public class MetersTests
         Assert.Contains("(ImageSelectPage)", phone.Send("tap Set picture"));
         phone.Run("tap abbTakePicture", "photo " + Picture(phone, 40, 30), "tap Save", "select Gas", "tap Show");
         string sPhoto = Query(phone, "SELECT Filename FROM File_SYS_T").Single();
+        Assert.Equal(new FileInfo(phone.LocalFile(sPhoto)).Length.ToString(), Query(phone, "SELECT length(Filedata) FROM File_SYS_T").Single()); // the whole photo, not an empty copy
         Assert.Equal("ms-appdata:///local/" + sPhoto, Query(phone, "SELECT ImagePath FROM MeterMaster_T WHERE Meter_Id = 5").Single());
         Assert.Contains("==== Gas ====  (ImageViewPage)\n  image imgImage (pinch to zoom): " + phone.LocalFile(sPhoto), phone.Send("tap imgImagePath").Replace("\r", ""));
         Thread.Sleep(1100); // the app names pictures by the second
