@@ -134,9 +134,9 @@ namespace VELROREN {
 
 			try {
 
-				// Seconds resolution in a 12-hour clock, so two photos in the same second, or
-				// twelve hours apart, get the same name and overwrite each other.
-				string sFilename = "Photo-" + DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".jpg";
+				// A 24-hour clock to the millisecond, so a later photo does not take an earlier
+				// one's name and overwrite it.
+				string sFilename = "Photo-" + DateTime.Now.ToString("yyyyMMdd-HHmmssfff") + ".jpg";
 
 				_bPickerStarted = true;
 				FileResult photo = await MediaPicker.CapturePhotoAsync();
@@ -190,7 +190,7 @@ namespace VELROREN {
 					return;
 				}
 
-				string sFilename = "Photo-" + DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".jpg";
+				string sFilename = "Photo-" + DateTime.Now.ToString("yyyyMMdd-HHmmssfff") + ".jpg";
 				string sNewFile = Path.Combine(AppGlobal.localFolderPath, sFilename);
 
 				// Reduce image
@@ -204,15 +204,23 @@ namespace VELROREN {
 					int iNewHeight = _iMaxImageHeight;
 					string sOrientation = "";
 
-					// The aspect ratio is kept. Example with a 640 limit: 4000x3000 becomes
-					// 640x480, and 3000x4000 becomes 480x640.
+					// The aspect ratio is kept within both limits. Example with a 640 limit:
+					// 4000x3000 becomes 640x480, and 3000x4000 becomes 480x640.
 					if (originalBitmap.Width > originalBitmap.Height) {
 						iNewHeight = iNewWidth * originalBitmap.Height / originalBitmap.Width;
+						if (iNewHeight > _iMaxImageHeight) {
+							iNewHeight = _iMaxImageHeight;
+							iNewWidth = iNewHeight * originalBitmap.Width / originalBitmap.Height;
+						}
 						// Orientation is read only for landscape-shaped bitmaps, so a
 						// portrait-shaped source is never rotated.
 						sOrientation = new Android.Media.ExifInterface(photo.FullPath).GetAttribute(Android.Media.ExifInterface.TagOrientation);
 					} else {
 						iNewWidth = iNewHeight * originalBitmap.Width / originalBitmap.Height;
+						if (iNewWidth > _iMaxImageWidth) {
+							iNewWidth = _iMaxImageWidth;
+							iNewHeight = iNewWidth * originalBitmap.Height / originalBitmap.Width;
+						}
 					}
 
 					//resize the bitmap
@@ -254,6 +262,7 @@ namespace VELROREN {
 					resizedBitmap.Recycle();
 
 				} else {
+					originalBitmap.Recycle();
 					using (var stream = await photo.OpenReadAsync()) {
 						// save the file into local storage
 						AppGlobal.SaveStreamToFile(stream, sNewFile, FileMode.Create);
