@@ -320,20 +320,25 @@ namespace VELROREN
 		public static void SaveStreamToFile(
 			Stream readStream,
 			string sDestinationFile,
-			FileMode fileMode = FileMode.OpenOrCreate)
+			FileMode fileMode = FileMode.Create)
 		{
 			int len = 256;
 			byte[] buffer = new byte[len];
 			int readBytes = readStream.Read(buffer, 0, len);
 			FileStream fileStream = new FileStream(sDestinationFile, fileMode, FileAccess.Write);
 
-			while (readBytes > 0)
+			try
 			{
-				fileStream.Write(buffer, 0, readBytes);
-				readBytes = readStream.Read(buffer, 0, len);
+				while (readBytes > 0)
+				{
+					fileStream.Write(buffer, 0, readBytes);
+					readBytes = readStream.Read(buffer, 0, len);
+				}
 			}
-
-			fileStream.Close();
+			finally
+			{
+				fileStream.Close();
+			}
 		}
 
 		//***********************************************************************
