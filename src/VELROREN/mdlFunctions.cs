@@ -78,10 +78,9 @@ namespace VELROREN
                         Android.Content.Context context = CrossCurrentActivity.Current.Activity;
 
                         // With a resource key, labels come from "<key>_Command1", "<key>_Command2"
-                        // and so on, not from the list. A missing resource keeps the previous
-                        // label, so the second button can repeat the first.
+                        // and so on; a missing resource keeps the label from the list.
                         int id = context.Resources.GetIdentifier(sResourceKey + "_Command" + i.ToString(), "string", context.ApplicationInfo.PackageName);
-                        if (id != 0) sLabel = context.Resources.GetString(id);
+                        sLabel = id != 0 ? context.Resources.GetString(id) : sCommand;
                     }
                     else
                     {

@@ -112,7 +112,7 @@ namespace VELROREN.Controls
 	                {
 	                    var property = item.GetType().GetRuntimeProperties().FirstOrDefault(p => string.Equals(p.Name, picker.DisplayMember, StringComparison.OrdinalIgnoreCase));
 	                    if(property != null)
-	                        picker.Items.Add(property.GetValue(item).ToString());
+	                        picker.Items.Add(Convert.ToString(property.GetValue(item)));
 	                }
 	            }
 	    }
@@ -151,11 +151,9 @@ namespace VELROREN.Controls
 			                    }
 			                    else
 			                    {
-			                        // A source that is neither of the two item view model shapes
-			                        // has to cast to IEnumerable<object>. A list of value types
-			                        // fails that cast, and the empty catch then leaves
-			                        // SelectedItem unchanged.
-			                        SelectedItem = ((System.Collections.Generic.IEnumerable<object>)ItemsSource).ElementAt(SelectedIndex);
+			                        // Any other source is read as a plain IEnumerable, so a list of
+			                        // value types gives its boxed item as well.
+			                        SelectedItem = ItemsSource.Cast<object>().ElementAt(SelectedIndex);
 			                    }
 			                }
 			                catch
@@ -209,6 +207,19 @@ namespace VELROREN.Controls
 				                    	// more, so a query whose results change between runs can
 				                    	// give an index that does not match.
 				                    	picker.SelectedIndex = collection.ToList().IndexOf(selected);
+			                    	}
+				                    else
+				                    	picker.SelectedIndex = -1;
+				                }
+				                else
+				                {
+				                    // Any other source, such as a list of objects, is searched
+				                    // as a plain IEnumerable.
+				                    var collection = picker.ItemsSource.Cast<object>().ToList();
+				                    if(collection.Contains(newvalue))
+			                    	{
+			                    		picker._bDontSynchronize = true;
+				                    	picker.SelectedIndex = collection.IndexOf(newvalue);
 			                    	}
 				                    else
 				                    	picker.SelectedIndex = -1;

@@ -27,8 +27,10 @@ namespace VELROREN.Controls
                 base.OnElementChanged(e);
                 if (Control != null)
                 {
+                    // A renderer reused for another element drops the handler added for the last one.
+                    Control.LayoutChange -= Control_LayoutChange;
                     // A positive MaxLines truncates at that count with an ellipsis at the end.
-                    if (((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines != 0)
+                    if (((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines > 0)
                     {
                         Control.Ellipsize = TextUtils.TruncateAt.End;
                         Control.SetMaxLines(((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines);
@@ -39,17 +41,19 @@ namespace VELROREN.Controls
                     }
                     else
                     {
-                        // MaxLines of 0 fits as many whole lines as the laid-out height allows,
-                        // e.g. 100 px high with 24 px lines gives 4 lines.
-                        Control.LayoutChange += (s, args) =>
-                        {
-                            Control.Ellipsize = TextUtils.TruncateAt.End;
-                            Control.SetMaxLines((args.Bottom - args.Top) / Control.LineHeight);
-                        };
+                        // MaxLines of 0, or the unset -1, fits as many whole lines as the laid-out
+                        // height allows, e.g. 100 px high with 24 px lines gives 4 lines.
+                        Control.LayoutChange += Control_LayoutChange;
                     }
                 }
             }
             catch { }
+        }
+
+        void Control_LayoutChange(object s, Android.Views.View.LayoutChangeEventArgs args)
+        {
+            Control.Ellipsize = TextUtils.TruncateAt.End;
+            Control.SetMaxLines((args.Bottom - args.Top) / Control.LineHeight);
         }
     }
 }

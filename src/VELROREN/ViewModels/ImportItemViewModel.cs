@@ -35,9 +35,9 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                // Each column setter throws on null, because Equals is called on the new value;
-                // equal values raise no notification.
-                if (!value.Equals(_col01))
+                // Each column setter compares with the string operator, so null is taken as any
+                // other value; equal values raise no notification.
+                if (value != _col01)
                 {
                     _col01 = value;
                     NotifyPropertyChanged("Col01");
@@ -54,7 +54,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col02))
+                if (value != _col02)
                 {
                     _col02 = value;
                     NotifyPropertyChanged("Col02");
@@ -71,7 +71,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col03))
+                if (value != _col03)
                 {
                     _col03 = value;
                     NotifyPropertyChanged("Col03");
@@ -88,7 +88,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col04))
+                if (value != _col04)
                 {
                     _col04 = value;
                     NotifyPropertyChanged("Col04");
@@ -105,7 +105,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col05))
+                if (value != _col05)
                 {
                     _col05 = value;
                     NotifyPropertyChanged("Col05");
@@ -122,7 +122,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col06))
+                if (value != _col06)
                 {
                     _col06 = value;
                     NotifyPropertyChanged("Col06");
@@ -139,7 +139,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col07))
+                if (value != _col07)
                 {
                     _col07 = value;
                     NotifyPropertyChanged("Col07");
@@ -156,7 +156,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col08))
+                if (value != _col08)
                 {
                     _col08 = value;
                     NotifyPropertyChanged("Col08");
@@ -173,7 +173,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col09))
+                if (value != _col09)
                 {
                     _col09 = value;
                     NotifyPropertyChanged("Col09");
@@ -190,7 +190,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_col10))
+                if (value != _col10)
                 {
                     _col10 = value;
                     NotifyPropertyChanged("Col10");

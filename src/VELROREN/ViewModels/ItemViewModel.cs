@@ -18,9 +18,9 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                // Setters throw on null, because Equals is called on the new value; unchanged
-                // values raise no notification.
-                if (!value.Equals(_uniqueId))
+                // Setters compare with the string operator, so null is taken as any other
+                // value; unchanged values raise no notification.
+                if (value != _uniqueId)
                 {
                     _uniqueId = value;
                     NotifyPropertyChanged("UniqueId");
@@ -37,7 +37,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_title))
+                if (value != _title)
                 {
                     _title = value;
                     NotifyPropertyChanged("Title");
@@ -54,7 +54,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_subtitle))
+                if (value != _subtitle)
                 {
                     _subtitle = value;
                     NotifyPropertyChanged("Subtitle");
@@ -71,7 +71,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_description))
+                if (value != _description)
                 {
                     _description = value;
                     NotifyPropertyChanged("Description");
@@ -88,7 +88,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_content))
+                if (value != _content)
                 {
                     _content = value;
                     NotifyPropertyChanged("Content");
@@ -105,7 +105,7 @@ namespace VELROREN.ViewModels
             }
             set
             {
-                if (!value.Equals(_imagePath))
+                if (value != _imagePath)
                 {
                     _imagePath = value;
                     NotifyPropertyChanged("ImagePath");

@@ -151,7 +151,10 @@ namespace Zaehler.Droid
                             break;
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    AppGlobal.ErrorHandler(ex);
+                }
             }
             VELROREN.App.ActivityResultType = 0;
         }
