@@ -63,8 +63,7 @@ namespace  Shared {
 
 				await Navigation.PopModalAsync();
 
-				// PageClosedTask completes only here, after the page is popped; cancel never
-				// completes it, so a caller awaiting it keeps waiting.
+				// PageClosedTask completes after the page is popped, here and on cancel.
 				tcs.SetResult(true);
 			} catch (Exception ex) {
 				AppGlobal.ErrorHandler(ex, "", true, true);
@@ -74,6 +73,8 @@ namespace  Shared {
 		private async void imgCancelTapped(object sender, EventArgs args) {
 			try {
 				await Navigation.PopModalAsync();
+				// SelectedUniqueId stays empty, so the caller sees that nothing was picked.
+				tcs.SetResult(true);
 			} catch (Exception ex) {
 				AppGlobal.ErrorHandler(ex, "", true, true);
 			}

@@ -69,6 +69,15 @@ public class CsvTests
     }
 
     [Fact]
+    public void CancellingTheMeterPickEndsTheImportFromMainPage()
+    {
+        var phone = new Phone();
+        Assert.Contains("(MainPage)", phone.Run("tap \"Import readings\"", "tap imgCancel"));
+        // the main page's import does not keep waiting for the closed picker
+        Assert.DoesNotContain(phone.Events, e => e.StartsWith("warning:"));
+    }
+
+    [Fact]
     public void ImportAsksForTheDelimiterAndAFileWithoutDatesOrNumbersImportsNothing()
     {
         var phone = new Phone();
