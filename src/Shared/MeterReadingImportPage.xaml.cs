@@ -396,10 +396,9 @@ namespace Shared
 				cboTZ.SelectedIndex = 0;
 
 
-				// Items is cleared and filled again after cboTZ has been given it. cboTZ copied its
-				// rows when it got Items, so it still shows the delimiters, but its SelectedText
-				// reads the same collection and gives a letter; only the blank at index 0 is checked.
-				Items.Clear();
+				// The column combos get a new collection, so cboTZ keeps the delimiters for its
+				// rows, SelectedText and SelectedItem.
+				Items = new ObservableCollection<ItemViewModel>();
 
 				item = new ItemViewModel() { UniqueId = Convert.ToInt32(0).ToString(), Title = " " };
 				Items.Add(item);

@@ -72,19 +72,22 @@ namespace Shared
                         else
                         {
                             lblMeterNr.Text = VELROREN.mdlFunctions.Literal("Meter no.", "lblMeterNr.Text", "", null) + " " + DefaultViewModel.Versions.Last().MeterNr;
+                            lblMeterNr.IsVisible = true;
                         }
                     }
                     catch { }
 
                     // The null/empty check runs only after the header block because that block
                     // relies on its own catch. Returning here leaves ItemsSource unset and hides
-                    // both the column header grid and the list.
+                    // both the column header grid and the list; a reload with versions shows them.
                     if (DefaultViewModel.Versions == null || DefaultViewModel.Versions.Count == 0)
                     {
                         grdMeterVersions.IsVisible = false;
                         lstMeterVersions.IsVisible = false;
                         return;
                     }
+                    grdMeterVersions.IsVisible = true;
+                    lstMeterVersions.IsVisible = true;
                     lstMeterVersions.ItemsSource = DefaultViewModel.Versions.OrderByDescending(r => r.VersionNr);
                 }
                 else
