@@ -1082,6 +1082,7 @@ namespace Shared
 					dprInstallTime.WidthRequest = -1;
 					dprInstallTime.HorizontalOptions=LayoutOptions.Fill;
 					tprInstallTime.HorizontalOptions=LayoutOptions.Fill;
+					tprInstallTime.WidthRequest = -1;
 					tprInstallTime.Margin=new Thickness(0, 5, 0, 0);
 					Grid.SetRow(tprInstallTime, 7);
 				}

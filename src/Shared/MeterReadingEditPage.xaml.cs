@@ -100,9 +100,9 @@ namespace Shared
                         DateTime dtNow = DateTime.Now; // localtime
                         this.txtCreatedTime.Text = dtNow.ToString();
                         this.dprReadingTime.Date = DateTime.Today;
-                        // Drops the seconds so the stored time matches what the TimePicker can
-                        // show. For example, 14:07:38 becomes 14:07:00.
-                        this.tprReadingTime.Time = dtNow.TimeOfDay.Subtract(new TimeSpan(0, 0, dtNow.Second));
+                        // Drops the seconds and their fractions so the stored time matches what the
+                        // TimePicker can show. For example, 14:07:38.512 becomes 14:07:00.
+                        this.tprReadingTime.Time = new TimeSpan(dtNow.Hour, dtNow.Minute, 0);
                         try
                         {
                             // Versions.Last() throws if the meter has no versions. The catch then
@@ -274,7 +274,8 @@ namespace Shared
 
                         // is it save to delete it?
                         if (!Int32.TryParse(this.txtVersionNr.Text, out iVersionNr)) { iVersionNr = 1; }
-                        DateTime dReadingTime = this.dprReadingTime.Date.Date.Add(this.tprReadingTime.Time);// -> DateTime
+                        // The stored time of this reading, not the one edited in the pickers.
+                        DateTime dReadingTime = this.DefaultViewModel.Readings[_iReadingIndex].ReadingTime;
                         // This finds the next reading of the same version. If one exists, its
                         // stored consumption depends on the deleted reading. The next reading's id
                         // and the quantity it should now be measured against are passed to the

@@ -268,7 +268,8 @@ namespace Shared {
 							}
 							await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new MeterReadingImportPage(iID.ToString()));
 						}
-						catch
+						// Only a missing file is told as such; other errors go to the handler below.
+						catch (FileNotFoundException)
 						{
 							string sMsg = mdlFunctions.Literal("File not found", "SYS_MsgErrorFileNotFound_Title");
 							Toast.MakeText(global::Android.App.Application.Context, sMsg, ToastLength.Long).Show();

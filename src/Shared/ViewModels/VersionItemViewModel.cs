@@ -100,11 +100,10 @@ namespace Shared.ViewModels
             {
                 return _items;
             }
-            // Replacing the collection raises no PropertyChanged, so bindings keep showing the old
-            // collection until they are refreshed some other way.
             set
             {
                 _items = value;
+                NotifyPropertyChanged("Items");
             }
         }
         #endregion
