@@ -72,6 +72,16 @@ public class ReadingChartTests
     }
 
     [Fact]
+    public void MonthsWithoutReadingsAroundFebruaryGetTheirShare()
+    {
+        // readings on 1 March (100) and 1 May (210): 59 days from 1 January, 61 days on to 1 May
+        var phone = ChartPage("2025-01-01", 2, 2);
+        string s = phone.Send("pick cboStatistic 7");
+        Assert.Contains("February 2025 | 1 | 100.00 | 47.46", s);
+        Assert.Contains("January 2025 | 1 | 52.54 | 52.54", s);
+    }
+
+    [Fact]
     public void SelectingAMonthOfTheListShowsItsChanges()
     {
         var phone = ChartPage("2024-12-01", 14);

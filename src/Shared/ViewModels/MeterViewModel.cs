@@ -379,9 +379,9 @@ namespace Shared.ViewModels
                   {
                     if (row.VersionNr == iOldVersionNr)
                     {
-                      // Month gaps are estimated as whole 30-day blocks; e.g. 1 Jan to 1 Apr is 90
-                      // days, giving 3 and filling two missing months.
-                      iMonthSpan = Convert.ToInt32(row.ReadingTime.Subtract(dDateTime.Date).Days / 30);
+                      // Rows fall on month starts, so the gap is counted in calendar months; e.g.
+                      // 1 Jan to 1 Mar gives 2 and fills one missing month.
+                      iMonthSpan = (row.ReadingTime.Year - dDateTime.Year) * 12 + row.ReadingTime.Month - dDateTime.Month;
                       iMinuteSpan = Convert.ToInt32(row.ReadingTime.Subtract(dDateTime).TotalMinutes);
                     }
                     else
