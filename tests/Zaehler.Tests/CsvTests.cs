@@ -60,6 +60,26 @@ public class CsvTests
     }
 
     [Fact]
+    public void ImportAndExportTakeTheNumberFormatNotTheDisplayLanguage()
+    {
+        // German number format (',') under the device's display language ('.')
+        var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var phone = new Phone();
+            string sFile = Csv(phone, "2024-04-01;1150.5\n2024-05-01;1200,25\n");
+            phone.Run("select Beispiel-Zähler", "tap Show", "tap \"Import readings\"", "file " + sFile, "pick cboTZ ;",
+                "pick cboColReadingTime A", "pick cboColMeterQuantity B", "tap Import", "answer Yes");
+            Assert.Equal(new[] { "4/1 2024-04-01T00:00:00.000 1150.5 1150.5", "4/1 2024-05-01T00:00:00.000 1200.25 49.75" }, Readings(phone));
+            phone.Run("back", "tap Export");
+            string[] lines = File.ReadAllLines(Assert.Single(Exported(phone, "sdcard/Documents")));
+            Assert.Equal($";;{new DateTime(2024, 5, 1)};1200,25;49,75", lines[3]);
+        }
+        finally { System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture; }
+    }
+
+    [Fact]
     public void ExportWithoutAnyMeterWritesNothing()
     {
         var phone = new Phone();

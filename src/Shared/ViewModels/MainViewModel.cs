@@ -409,7 +409,7 @@ namespace Shared.ViewModels
                 if (string.IsNullOrEmpty(sTZ))
                 {
                     sTZ = ",";
-                    if (System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator == ",") sTZ = ";";
+                    if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ",") sTZ = ";";
                 }
                 else
                 {
@@ -418,7 +418,7 @@ namespace Shared.ViewModels
                     // When the chosen separator equals the decimal separator, that character
                     // inside values becomes "." so that fields stay split correctly. Example:
                     // separator "," in a German culture turns "12,5" into "12.5".
-                    if (sTZ == System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator) sReplacement = ".";
+                    if (sTZ == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) sReplacement = ".";
                 }
                 // Meter
                 sSql = "SELECT Meter_Id AS UniqueId, Title,  IfNull(Category, '') AS Subtitle, IfNull(Description, '') AS Description, IfNull(Group_ID, 0) AS Content, IfNull(ImagePath, '') AS ImagePath FROM MeterMaster_T WHERE DELETION_TIME Is Null ORDER BY Lower(Title), Title";
@@ -646,7 +646,7 @@ namespace Shared.ViewModels
                         // before it is parsed. When both '.' and ',' appear, the one that comes
                         // later is treated as the decimal mark and the other as the thousands
                         // mark.
-                        if (System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator == ",")
+                        if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ",")
                         {
                             if (sVal.Contains(".") && sVal.Contains(","))
                             {
@@ -664,7 +664,7 @@ namespace Shared.ViewModels
                                 sVal = sVal.Replace(".", ",");
                             }
                         }
-                        else if (System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator == ".")
+                        else if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".")
                         {
                             if (sVal.Contains(",") && sVal.Contains("."))
                             {
