@@ -16,9 +16,8 @@ namespace Shared.ViewModels
             get { return _uniqueId; }
             set
             {
-                // value.Equals throws on null, so none of the string properties can be set to
-                // null; once a value is set, it can be cleared only to an empty string.
-                if (!value.Equals(_uniqueId))
+                // string.Equals also takes null, so a missing field is stored as null.
+                if (!string.Equals(value, _uniqueId))
                 {
                     _uniqueId = value;
                     this.NotifyPropertyChanged("UniqueId");
@@ -32,7 +31,7 @@ namespace Shared.ViewModels
             get { return _title; }
             set
             {
-                if (!value.Equals(_title))
+                if (!string.Equals(value, _title))
                 {
                     _title = value;
                     this.NotifyPropertyChanged("Title");
@@ -46,7 +45,7 @@ namespace Shared.ViewModels
             get { return _subtitle; }
             set
             {
-                if (!value.Equals(_subtitle))
+                if (!string.Equals(value, _subtitle))
                 {
                     _subtitle = value;
                     this.NotifyPropertyChanged("Subtitle");
@@ -60,7 +59,7 @@ namespace Shared.ViewModels
             get { return _description; }
             set
             {
-                if (!value.Equals(_description))
+                if (!string.Equals(value, _description))
                 {
                     _description = value;
                     this.NotifyPropertyChanged("Description");
@@ -74,7 +73,7 @@ namespace Shared.ViewModels
             get { return _content; }
             set
             {
-                if (!value.Equals(_content))
+                if (!string.Equals(value, _content))
                 {
                     _content = value;
                     this.NotifyPropertyChanged("Content");
@@ -88,7 +87,7 @@ namespace Shared.ViewModels
             get { return _imagePath; }
             set
             {
-                if (!value.Equals(_imagePath))
+                if (!string.Equals(value, _imagePath))
                 {
                     _imagePath = value;
                     this.NotifyPropertyChanged("ImagePath");

@@ -83,7 +83,7 @@ namespace Shared.ViewModels
     /// One row of the topic tree laid out as a flat list; Margin gives the indent, and rows under a
     /// collapsed group are hidden through IsVisible.
     /// </summary>
-    public class TopicFlat
+    public class TopicFlat : INotifyPropertyChanged
     {
         private string _Title;
         private int _ID;
