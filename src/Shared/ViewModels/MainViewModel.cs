@@ -1104,7 +1104,7 @@ namespace Shared.ViewModels
 
                 if (string.IsNullOrEmpty(sImagePath))
                 {
-                    sImagePath = VELROREN.Data.MainDataSource.DefaultGroupImagePath;
+                    sImagePath = VELROREN.Data.MainDataSource.DefaultImagePath;
                 }
                 else
                 {
@@ -1791,7 +1791,9 @@ namespace Shared.ViewModels
                 var items = await conn.QueryAsync<VELROREN.ViewModels.ItemViewModel>(sSql);
                 foreach (VELROREN.ViewModels.ItemViewModel o in items)
                 {
-                    if (!String.IsNullOrEmpty(o.ImagePath))
+                    // An image that a live meter, group or relation still shows stays stored.
+                    sSql = "SELECT Count(*) FROM (SELECT IfNull(ImagePath, ?) AS ImagePath FROM MeterMaster_T WHERE DELETION_TIME Is Null UNION ALL SELECT IfNull(ImagePath, ?) FROM MeterGroup_T WHERE DELETION_TIME Is Null UNION ALL SELECT IfNull(ImagePath, ?) FROM MeterRelation_T WHERE DELETION_TIME Is Null) WHERE Replace(ImagePath, 'ms-appdata:///local/', '') = ?";
+                    if (!String.IsNullOrEmpty(o.ImagePath) && await conn.ExecuteScalarAsync<int>(sSql, VELROREN.Data.MainDataSource.DefaultImagePath, VELROREN.Data.MainDataSource.DefaultGroupImagePath, VELROREN.Data.MainDataSource.DefaultImagePath, o.ImagePath.Replace("ms-appdata:///local/", "")) == 0)
                     {
                         sSql = "DELETE FROM File_SYS_T WHERE Filename = ?";
                         // File_SYS_T holds bare file names, so the local prefix is stripped.
