@@ -130,23 +130,18 @@ namespace Shared
                 // compare item not yet used.
                 foreach (ReadingItemViewModel item in DefaultViewModel.StatisticValues)
                 {
-                    // A primary item earlier than the current compare item has no partner, so it
-                    // is charted as 0.
-                    if (item.ReadingTime < compareViewModel.StatisticValues[index].ReadingTime)
+                    // Skips compare items with no primary partner.
+                    while (index < compareViewModel.StatisticValues.Count && item.ReadingTime > compareViewModel.StatisticValues[index].ReadingTime)
+                    {
+                        index++;
+                    }
+
+                    // A primary item earlier than the current compare item, or after the last one,
+                    // has no partner, so it is charted as 0.
+                    if (index == compareViewModel.StatisticValues.Count || item.ReadingTime < compareViewModel.StatisticValues[index].ReadingTime)
                     {
                         item.Consumption = 0;
                         continue;
-                    }
-
-                    if (item.ReadingTime > compareViewModel.StatisticValues[index].ReadingTime)
-                    {
-                        // Skips compare items with no primary partner. If the index runs past the
-                        // end, the exception ends the walk, and the remaining primary items keep
-                        // their original values.
-                        while (item.ReadingTime > compareViewModel.StatisticValues[index].ReadingTime)
-                        {
-                            index++;
-                        }
                     }
 
                     // A zero on either side gives 0 instead of dividing by zero or showing 0/x.
@@ -205,25 +200,23 @@ namespace Shared
             int index = 0;
             try
             {
-                foreach (ReadingItemViewModel item in primaryViewModel.StatisticValues.Where(x => x.ReadingTime >= startDateAdditional && x.ReadingTime <= endDateAdditional).OrderBy(x => x.ReadingTime))
+                // Walks the primary's own items only, not the additional items appended above.
+                foreach (ReadingItemViewModel item in primaryViewModel.StatisticValues.Where(x => x.ReadingTime >= startDate && x.ReadingTime <= endDate).OrderBy(x => x.ReadingTime))
                 {
-                    // A primary item earlier than the current additional item has no partner and
-                    // keeps its value.
-                    if (item.ReadingTime < aReadingItems[index].ReadingTime)
+                    // Additional items between two primary times are collected as copies and
+                    // added after the walk. This keeps the collection from changing while the
+                    // query over it is being enumerated.
+                    while (index < aReadingItems.Length && item.ReadingTime > aReadingItems[index].ReadingTime)
                     {
-                        continue;
+                        readingItemList.Add(aReadingItems[index].GetCopy());
+                        index++;
                     }
 
-                    if (item.ReadingTime > aReadingItems[index].ReadingTime)
+                    // A primary item earlier than the current additional item, or after the last
+                    // one, has no partner and keeps its value.
+                    if (index == aReadingItems.Length || item.ReadingTime < aReadingItems[index].ReadingTime)
                     {
-                        // Additional items between two primary times are collected as copies and
-                        // added after the walk. This keeps the collection from changing while the
-                        // query over it is being enumerated.
-                        while (item.ReadingTime > aReadingItems[index].ReadingTime)
-                        {
-                            readingItemList.Add(aReadingItems[index].GetCopy());
-                            index++;
-                        }
+                        continue;
                     }
 
                     // Same timestamp, so the values are summed. For example, 3 + 2 = 5.
@@ -249,8 +242,9 @@ namespace Shared
         }
 
         /// <summary>
-        /// Same merge for the two per-day series. Overlapping items are paired by position in time
-        /// order, not by matching timestamps.
+        /// Same merge for the two per-day series. Each series holds one item per calendar day, at
+        /// differing times of day, so the bounds compare calendar dates and the overlapping items
+        /// are paired by position in time order.
         /// </summary>
         private void AddDataPerDay(MeterViewModel primaryViewModel, MeterViewModel additionalViewModel)
         {
@@ -273,19 +267,20 @@ namespace Shared
             }
 
             // day
-            ReadingItemViewModel[] aReadingItems = additionalViewModel.StatisticPerDayValues.Where(x => x.ReadingTime < startDate || x.ReadingTime > endDate).OrderBy(x => x.ReadingTime).ToArray();
+            ReadingItemViewModel[] aReadingItems = additionalViewModel.StatisticPerDayValues.Where(x => x.ReadingTime.Date < startDate.Date || x.ReadingTime.Date > endDate.Date).OrderBy(x => x.ReadingTime).ToArray();
             foreach (ReadingItemViewModel item in aReadingItems)
             {
                 primaryViewModel.StatisticPerDayValues.Add(item);
             }
 
-            aReadingItems = additionalViewModel.StatisticPerDayValues.Where(x => x.ReadingTime >= startDate && x.ReadingTime <= endDate).OrderBy(x => x.ReadingTime).ToArray();
+            aReadingItems = additionalViewModel.StatisticPerDayValues.Where(x => x.ReadingTime.Date >= startDate.Date && x.ReadingTime.Date <= endDate.Date).OrderBy(x => x.ReadingTime).ToArray();
             int index = 0;
             try
             {
                 // The n-th primary item in the overlap gets the n-th additional item's value
-                // added. An index past the end stops the loop through the catch.
-                foreach (ReadingItemViewModel item in primaryViewModel.StatisticPerDayValues.Where(x => x.ReadingTime >= startDateAdditional && x.ReadingTime <= endDateAdditional).OrderBy(x => x.ReadingTime))
+                // added. The additional items appended above are not walked. An index past the
+                // end stops the loop through the catch.
+                foreach (ReadingItemViewModel item in primaryViewModel.StatisticPerDayValues.Where(x => x.ReadingTime.Date >= startDateAdditional.Date && x.ReadingTime.Date <= endDateAdditional.Date && x.ReadingTime.Date >= startDate.Date && x.ReadingTime.Date <= endDate.Date).OrderBy(x => x.ReadingTime))
                 {
                     item.Consumption = item.Consumption + aReadingItems[index].Consumption;
                     index++;
@@ -295,6 +290,9 @@ namespace Shared
             {
                 // Ignored
             }
+
+            // Re-sorted, so the appended days stand in time order.
+            primaryViewModel.StatisticPerDayValues = new ObservableCollection<ReadingItemViewModel>(primaryViewModel.StatisticPerDayValues.OrderBy(x => x.ReadingTime).ToList());
 
             // day 2
             startDate = new DateTime(9999, 12, 31);
@@ -316,18 +314,18 @@ namespace Shared
                 endDateAdditional = additionalViewModel.StatisticPerDay2Values.Last().ReadingTime;
             }
 
-            aReadingItems = additionalViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime < startDate || x.ReadingTime > endDate).OrderBy(x => x.ReadingTime).ToArray();
+            aReadingItems = additionalViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime.Date < startDate.Date || x.ReadingTime.Date > endDate.Date).OrderBy(x => x.ReadingTime).ToArray();
             foreach (ReadingItemViewModel item in aReadingItems)
             {
                 primaryViewModel.StatisticPerDay2Values.Add(item);
             }
 
-            aReadingItems = additionalViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime >= startDate && x.ReadingTime <= endDate).OrderBy(x => x.ReadingTime).ToArray();
+            aReadingItems = additionalViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime.Date >= startDate.Date && x.ReadingTime.Date <= endDate.Date).OrderBy(x => x.ReadingTime).ToArray();
             index = 0;
             try
             {
                 // Same positional pairing as the first per-day series.
-                foreach (ReadingItemViewModel item in primaryViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime >= startDateAdditional && x.ReadingTime <= endDateAdditional).OrderBy(x => x.ReadingTime))
+                foreach (ReadingItemViewModel item in primaryViewModel.StatisticPerDay2Values.Where(x => x.ReadingTime.Date >= startDateAdditional.Date && x.ReadingTime.Date <= endDateAdditional.Date && x.ReadingTime.Date >= startDate.Date && x.ReadingTime.Date <= endDate.Date).OrderBy(x => x.ReadingTime))
                 {
                     item.Consumption = item.Consumption + aReadingItems[index].Consumption;
                     index++;
@@ -337,6 +335,8 @@ namespace Shared
             {
                 // Ignored
             }
+
+            primaryViewModel.StatisticPerDay2Values = new ObservableCollection<ReadingItemViewModel>(primaryViewModel.StatisticPerDay2Values.OrderBy(x => x.ReadingTime).ToList());
         }
         
         #endregion

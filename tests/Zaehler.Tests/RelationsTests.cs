@@ -175,4 +175,55 @@ public class RelationsTests
         Assert.Contains("Label=Jan, Value=1\n", s);
         Assert.Contains("Label=Nov, Value=1\n      Label=Dec, Value=1.5\n", s);
     }
+
+    // Meters from 1 January 2025 read on the first of the month, G and H replaced by a new meter (a month without
+    // values): G Jan 100, (replaced 1 March) Mar 200, Apr 100; H Jan 10, Feb 28, (replaced 1 April) Apr 40;
+    // C 1 a day from Jan 10 to May 31; B Jan 10, Feb 28. Only the same month is summed or divided; a month of one
+    // meter alone keeps its value in a sum and is 0 in a quotient.
+    [Fact]
+    public void SumAndQuotientPairOnlyTheSameMonthsOfMetersWithMonthsMissing()
+    {
+        var phone = new Phone();
+        // "MM:quantity" is a reading on the first of month MM, "RMM" the replacement on that day.
+        foreach (var (sName, sSteps) in new[] { ("G", "02:100 R03 04:200 05:300"), ("H", "02:10 03:38 R04 05:40"), ("C", "02:10 06:130"), ("B", "02:10 03:38") })
+        {
+            phone.Run("tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+                "date dprInstallTime 2025-01-01", "time tprInstallTime 00:00", "tap Save", $"select {sName}", "tap Show");
+            foreach (string sStep in sSteps.Split(' '))
+                phone.Run(sStep[0] == 'R'
+                    ? new[] { "tap \"Meter replacement\"", "tap Add", "type txtMeterNr B2", "type txtStartQuantity 0", $"date dprInstallTime 2025-{sStep[1..]}-01", "time tprInstallTime 00:00", "tap Save", "back" }
+                    : new[] { "tap Add", $"type txtMeterQuantity {sStep[3..]}", $"date dprReadingTime 2025-{sStep[..2]}-01", "time tprReadingTime 00:00", "tap Save" });
+            phone.Send("back");
+        }
+        Assert.Contains("Label=Jan, Value=110\n      Label=Feb, Value=28\n      Label=Mar, Value=200\n      Label=Apr, Value=140\n",
+            Add(phone, "S", "G", "H", bSum: true).Replace("\r", ""));
+        Assert.Contains("Label=Jan, Value=110\n      Label=Feb, Value=28\n      Label=Mar, Value=231\n      Label=Apr, Value=130\n      Label=May, Value=31\n",
+            phone.Run("back", "tap abbNew", "type txtTitle T", "pick cboType Sum", "pick cboMeter1_Id G", "pick cboMeter1b_Id C", "tap Save").Replace("\r", ""));
+        Assert.Contains("Label=Jan, Value=110\n      Label=Feb, Value=28\n      Label=Mar, Value=200\n      Label=Apr, Value=100\n",
+            phone.Run("back", "tap abbNew", "type txtTitle U", "pick cboType Sum", "pick cboMeter1_Id G", "pick cboMeter1b_Id B", "tap Save").Replace("\r", ""));
+        Assert.Contains("Label=Jan, Value=10\n      Label=Mar, Value=0\n      Label=Apr, Value=2.5\n",
+            phone.Run("back", "tap abbNew", "type txtTitle Q", "pick cboType Quotient", "pick cboMeter1_Id G", "pick cboMeter2_Id H", "tap Save").Replace("\r", ""));
+    }
+
+    // P installed 10 March 2023 at noon, 10 a day, read on 1 April 2023, 1 March and 1 April 2024; A 2 a day in both
+    // Marches, read on the first of each month. Their sum has each day of March 2023 once, in order: A alone up to
+    // the 9th, half a day of P on the 10th, then both.
+    [Fact]
+    public void SumMonthStatisticAddsTheSameDaysOfAMeterThatStartsLater()
+    {
+        var phone = new Phone();
+        foreach (var (sName, sInstall, readings) in new[] { ("P", "2023-03-10 12:00", new[] { ("2023-04-01", 215), ("2024-03-01", 3565), ("2024-04-01", 3875) }),
+            ("A", "2023-01-01 00:00", new[] { ("2023-03-01", 59), ("2023-04-01", 121), ("2024-03-01", 791), ("2024-04-01", 853) }) })
+        {
+            phone.Run("tap \"Zähler erfassen\"", $"type txtTitle {sName}", "pick cboCategory Stromzähler", "type txtStartQuantity 0",
+                $"date dprInstallTime {sInstall[..10]}", $"time tprInstallTime {sInstall[11..]}", "tap Save", $"select {sName}", "tap Show");
+            foreach (var (sDate, iQuantity) in readings)
+                phone.Run("tap Add", $"type txtMeterQuantity {iQuantity}", $"date dprReadingTime {sDate}", "time tprReadingTime 00:00", "tap Save");
+            phone.Send("back");
+        }
+        Add(phone, "S", "P", "A", bSum: true);
+        string sMarch2023 = "(Line):\n" + string.Concat(Enumerable.Range(1, 31).Select(d => $"      Label={d:00}., Value={(d < 10 ? 2 : d == 10 ? 7 : 12)}\n"));
+        Assert.Contains("series March 2023 " + sMarch2023 + "    series March 2024", phone.Send("pick cboStatistic Monatsstatistik").Replace("\r", ""));
+        Assert.EndsWith("series  " + sMarch2023.TrimEnd(), phone.Send("pick dprYear 2023").Replace("\r", "").TrimEnd());
+    }
 }
