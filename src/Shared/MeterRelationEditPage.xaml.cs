@@ -105,11 +105,13 @@ namespace Shared
 				cboMeter1d_Id.ItemsSource = items.Select(m => m);
 				cboMeter2d_Id.ItemsSource = items.Select(m => m);
 
-				// Only a numeric id loads an existing relation; an empty id fails to parse and
-				// opens the page in add mode. An id of "0" parses and is loaded.
-				if (int.TryParse(_sUniqueID, out iUniqueID))
+				// Only a numeric id other than 0 loads an existing relation; an empty id or "0"
+				// opens the page in add mode, as the constructor does.
+				if (int.TryParse(_sUniqueID, out iUniqueID) && iUniqueID != 0)
 				{
 					Item = await App.ViewModel.LoadMeterRelationAsync(iUniqueID);
+					// The fields show the stored relation again, so later edits are unsaved.
+					_bIsSaved = false;
 
 					txtTitle.Text = Item.Title;
 

@@ -226,4 +226,13 @@ public class RelationsTests
         Assert.Contains("series March 2023 " + sMarch2023 + "    series March 2024", phone.Send("pick cboStatistic Monatsstatistik").Replace("\r", ""));
         Assert.EndsWith("series  " + sMarch2023.TrimEnd(), phone.Send("pick dprYear 2023").Replace("\r", "").TrimEnd());
     }
+
+    [Fact]
+    public void BackAfterEditingASavedRelationAgainAsksToSave()
+    {
+        var phone = TwoMeters();
+        Add(phone, "Q", "Gas", "Wasser");
+        phone.Run("tab Edit", "type txtTitle Q2", "tap Save");
+        Assert.Contains("Wollen Sie Ihre Änderungen speichern?", phone.Run("tab Edit", "type txtTitle Q3", "back"));
+    }
 }
