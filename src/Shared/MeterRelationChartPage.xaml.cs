@@ -288,8 +288,9 @@ namespace Shared
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                AppGlobal.ErrorHandler(ex, "");
             }
         }
 

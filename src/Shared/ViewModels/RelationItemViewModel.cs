@@ -49,7 +49,7 @@ namespace Shared.ViewModels
 		{
 			get { return _title; }
 			set {
-				if (!value.Equals(_title))
+				if (value != _title)
 				{
 					_title = value;
 					NotifyPropertyChanged("Title");
@@ -61,7 +61,7 @@ namespace Shared.ViewModels
 		{
 			get { return _description; }
 			set {
-				if (!value.Equals(_description))
+				if (value != _description)
 				{
 					_description = value;
 					NotifyPropertyChanged("Description");
@@ -74,7 +74,7 @@ namespace Shared.ViewModels
 			get { return _imagePath; }
 			set
 			{
-				if (!value.Equals(_imagePath))
+				if (value != _imagePath)
 				{
 					_imagePath = value;
 					NotifyPropertyChanged("ImagePath");
