@@ -115,7 +115,6 @@ public class MetersTests
         Assert.Equal(new FileInfo(phone.LocalFile(sPhoto)).Length.ToString(), Query(phone, "SELECT length(Filedata) FROM File_SYS_T").Single()); // the whole photo, not an empty copy
         Assert.Equal("ms-appdata:///local/" + sPhoto, Query(phone, "SELECT ImagePath FROM MeterMaster_T WHERE Meter_Id = 5").Single());
         Assert.Contains("==== Gas ====  (ImageViewPage)\n  image imgImage (pinch to zoom): " + phone.LocalFile(sPhoto), phone.Send("tap imgImagePath").Replace("\r", ""));
-        Thread.Sleep(1100); // the app names pictures by the second
         phone.Run("back", "tap Edit", "tap imgImagePath x2", "tap abbSelectFromAlbum", "photo " + Picture(phone, 3000, 1000), "tap Save");
         string sAlbum = Query(phone, "SELECT Filename FROM File_SYS_T").Single();  // the replaced photo left the table
         Assert.NotEqual(sPhoto, sAlbum);
