@@ -241,7 +241,7 @@ namespace Shared.ViewModels
 
                 if (eLoadViews == eViews.AllViews | eLoadViews == eViews.Topics)
                 {
-                    var bDontDisplayAsExpanded = false;
+                    var bDisplayAsExpanded = false;
                     Topics.Clear();
                     TopicsFlat.Clear();
                     // add items with no group assignment
@@ -252,11 +252,11 @@ namespace Shared.ViewModels
                     }
                     var items = Groups.OrderBy(group => group.Title).Where(group => group.Content == "0");
                     // With fewer than five root groups, every root group starts expanded.
-                    if (items.Count() < 5) { bDontDisplayAsExpanded = true; }
+                    if (items.Count() < 5) { bDisplayAsExpanded = true; }
                     foreach (VELROREN.ViewModels.ItemViewModel group in items)
                     {
-                        Topic parent = new Topic(group.Title, Convert.ToInt32(group.UniqueId), Convert.ToInt32(group.Content), bDontDisplayAsExpanded, false, true, group.ImagePath);
-                        TopicsFlat.Add(new TopicFlat(group.Title, Convert.ToInt32(group.UniqueId), Convert.ToInt32(group.Content), bDontDisplayAsExpanded, false, true, true, group.ImagePath, 0));
+                        Topic parent = new Topic(group.Title, Convert.ToInt32(group.UniqueId), Convert.ToInt32(group.Content), bDisplayAsExpanded, false, true, group.ImagePath);
+                        TopicsFlat.Add(new TopicFlat(group.Title, Convert.ToInt32(group.UniqueId), Convert.ToInt32(group.Content), bDisplayAsExpanded, false, true, true, group.ImagePath, 0));
                         // Children are filled in before the parent is added to Topics.
                         // TopicGetSubItems reads the margin from the flat entry that was just
                         // appended for this group.
