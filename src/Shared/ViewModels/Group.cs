@@ -36,7 +36,7 @@ namespace Shared.ViewModels
         /// </summary>
         public new IEnumerator<object> GetEnumerator()
         {
-            return (System.Collections.Generic.IEnumerator<object>)base.GetEnumerator();
+            return base.GetEnumerator();
         }
     }
 }
