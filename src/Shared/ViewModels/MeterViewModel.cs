@@ -528,7 +528,7 @@ namespace Shared.ViewModels
                     {
                       if (row.VersionNr == iVersionNr)
                       {
-                        iDays = Convert.ToInt32(row.ReadingTime.Date.Subtract(dNegotiateDate.Date).Days);
+                        iDays = row.ReadingTime.Date.Subtract(dNegotiateDate.Date).Days;
                         iMinutes = Convert.ToInt32(row.ReadingTime.Subtract(dNegotiateDate).TotalMinutes);
                       }
                       else
@@ -647,7 +647,7 @@ namespace Shared.ViewModels
                       {
                         if (row.VersionNr == iVersionNr)
                         {
-                          iDays = Convert.ToInt32(row.ReadingTime.Date.Subtract(dNegotiateDate.Date).Days);
+                          iDays = row.ReadingTime.Date.Subtract(dNegotiateDate.Date).Days;
                           iMinutes = Convert.ToInt32(row.ReadingTime.Subtract(dNegotiateDate).TotalMinutes);
                         }
                         else
