@@ -141,7 +141,7 @@ namespace Shared.ViewModels
                     {
                         foreach (VELROREN.ViewModels.ItemViewModel ii in itemEntries)
                         {
-                            item = ii as VELROREN.ViewModels.ItemViewModel;
+                            item = ii;
                             // A meter without a title gets a localized example title and category,
                             // and these are written back so that the database agrees with the
                             // list.
@@ -198,7 +198,7 @@ namespace Shared.ViewModels
                     {
                         foreach (VELROREN.ViewModels.ItemViewModel ii in itemEntries)
                         {
-                            item = ii as VELROREN.ViewModels.ItemViewModel;
+                            item = ii;
                             // A group without a title gets a localized example title, and it is
                             // written back to the database.
                             if (string.IsNullOrEmpty(item.Title))
@@ -277,7 +277,7 @@ namespace Shared.ViewModels
                     {
                         foreach (VELROREN.ViewModels.ItemViewModel ii in itemEntries)
                         {
-                            item = ii as VELROREN.ViewModels.ItemViewModel;
+                            item = ii;
                             if (string.IsNullOrEmpty(item.ImagePath) || item.ImagePath == "ms-appdata:///local/Default.png" || item.ImagePath == "assets/Default.png" || item.ImagePath == "ms-appdata:///local/DefaultMeter.png" || item.ImagePath == "assets/DefaultMeter.png")
                             {
                                 item.ImagePath = sDefaultImagePath;
@@ -695,8 +695,7 @@ namespace Shared.ViewModels
 
                 // Rows are sorted by reading time, not by row number, so the consumption chain
                 // follows the calendar even when the table lists rows out of order.
-                var o2 = observableColl.OrderBy(r => r.ReadingTime);
-                foreach (ReadingItemViewModel r in o2)
+                foreach (ReadingItemViewModel r in observableColl.OrderBy(r => r.ReadingTime))
                 {
                     // Year 1 means the date never parsed, because ReadingTime keeps its default
                     // value. The sentinel means the quantity never parsed. Such rows are dropped
@@ -2134,8 +2133,7 @@ namespace Shared.ViewModels
         public MainViewModel GetCopy()
         {
             // This is a shallow copy: the copy shares every collection with the original.
-            MainViewModel copy = (MainViewModel)this.MemberwiseClone();
-            return copy;
+            return (MainViewModel)this.MemberwiseClone();
         }
     }
 }
