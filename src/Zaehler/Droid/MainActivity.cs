@@ -89,7 +89,7 @@ namespace Zaehler.Droid
 
                     switch (VELROREN.App.ActivityResultType)
                     {
-                        case 1: // restore from file manager
+                        case (int)mdlConst.eOneDriveRequest.Picker: // restore from file manager
                             sPath = data.GetStringExtra("Path");
                             if (await VELROREN.Data.Backup.Restore(sPath, Xamarin.Forms.Application.Current.MainPage.Navigation))
                             {
