@@ -56,7 +56,7 @@ namespace VELROREN
 		public static async Task<bool> CheckAndRequestStorageReadPermission()
 		{
 			// From API 30 the check is skipped and access is reported as granted without asking.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 30)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.R)
 			{
 				// Android 11 oder höher, Zugriff immer erlauben, da die Berechtigung für den gesamten Zugriff gilt
 				return true;
@@ -88,7 +88,7 @@ namespace VELROREN
 		public static async Task<bool> CheckAndRequestStorageWritePermission()
 		{
 			// From API 30 the check is skipped and access is reported as granted without asking.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 30)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.R)
 			{
 				// Android 11 oder höher, Zugriff immer erlauben, da die Berechtigung für den gesamten Zugriff gilt
 				return true;
@@ -156,7 +156,7 @@ namespace VELROREN
 			try
 			{
 				// prüfen, auf welche Speicherkarte zugegriffen werden soll:
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 19)     // in Kitkat und höher ist von Google der Geräte-Zugriff nicht mehr zugelässig
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)     // in Kitkat und höher ist von Google der Geräte-Zugriff nicht mehr zugelässig
 				{
 					try
 					{
