@@ -203,11 +203,11 @@ namespace VELROREN
 				using (BinaryWriter bwrite = new BinaryWriter(new FileStream(sPath, FileMode.Create)))
 				{
 					// Copies in 2048-byte blocks; Read returns 0 only at end of file.
-					byte[] substance = new byte[2048];
+					byte[] buffer = new byte[2048];
 					int length = 0;
-					while ((length = bread.Read(substance, 0, substance.Length)) > 0)
+					while ((length = bread.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						bwrite.Write(substance, 0, length);
+						bwrite.Write(buffer, 0, length);
 					}
 				}
 
@@ -278,11 +278,11 @@ namespace VELROREN
 				using (BinaryReader bread = new BinaryReader(File.OpenRead(sSourcePath)))
 				using (BinaryWriter bwrite = new BinaryWriter(new FileStream(sDestPath, fileMode)))
 				{
-					byte[] substance = new byte[2048];
+					byte[] buffer = new byte[2048];
 					int length = 0;
-					while ((length = bread.Read(substance, 0, substance.Length)) > 0)
+					while ((length = bread.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						bwrite.Write(substance, 0, length);
+						bwrite.Write(buffer, 0, length);
 					}
 				}
 
