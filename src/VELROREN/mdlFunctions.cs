@@ -24,13 +24,13 @@ namespace VELROREN
                 {
                     Android.Content.Context context = CrossCurrentActivity.Current.Activity;
                     String sMessage = null;
-                    String sTitle1 = null;
+                    String sResourceTitle = null;
                     // A resource named like the key gives the message, and the key with "_Title"
                     // appended gives the title; a missing resource keeps the passed text.
                     int id = context.Resources.GetIdentifier(sResourceKey, "string", context.ApplicationInfo.PackageName);
                     if (id != 0) sMessage = context.Resources.GetString(id);
                     id = context.Resources.GetIdentifier(sResourceKey + "_Title", "string", context.ApplicationInfo.PackageName);
-                    if (id != 0) sTitle1 = context.Resources.GetString(id);
+                    if (id != 0) sResourceTitle = context.Resources.GetString(id);
                     if (!string.IsNullOrEmpty(sMessage))
                     {
                         //Fill placeholder values
@@ -42,11 +42,11 @@ namespace VELROREN
                         //Fill placeholder values
                         if (sParams != null) sText = ReplacePlaceholder(sText, sParams);
                     }
-                    if (!string.IsNullOrEmpty(sTitle1))
+                    if (!string.IsNullOrEmpty(sResourceTitle))
                     {
                         //Fill placeholder values
-                        if (sParams != null) sTitle1 = ReplacePlaceholder(sTitle1, sParams);
-                        sTitle = sTitle1;
+                        if (sParams != null) sResourceTitle = ReplacePlaceholder(sResourceTitle, sParams);
+                        sTitle = sResourceTitle;
                     }
                     else
                     {
@@ -136,15 +136,15 @@ namespace VELROREN
                 if (!string.IsNullOrEmpty(sResourceKey))
                 {
                     //Try to find it in the String Resources
-                    string sText1 = null;
+                    string sResourceText = null;
                     Android.Content.Context context = CrossCurrentActivity.Current.Activity;
                     int id = context.Resources.GetIdentifier(sResourceKey, "string", context.ApplicationInfo.PackageName);
-                    if (id != 0) sText1 = context.Resources.GetString(id);
-                    if (!string.IsNullOrEmpty(sText1))
+                    if (id != 0) sResourceText = context.Resources.GetString(id);
+                    if (!string.IsNullOrEmpty(sResourceText))
                     {
                         //Fill placeholder values
-                        if (sParams != null) sText1 = ReplacePlaceholder(sText1, sParams);
-                        sText = sText1;
+                        if (sParams != null) sResourceText = ReplacePlaceholder(sResourceText, sParams);
+                        sText = sResourceText;
                     }
                     else
                     {
@@ -169,7 +169,7 @@ namespace VELROREN
         /// </summary>
         private static string ReplacePlaceholder(string sText, string[] sParam)
         {
-            string sLabel1 = sText;
+            string sRest = sText;
             try
             {
                 string sLabel = "";
@@ -191,8 +191,7 @@ namespace VELROREN
                 {
                     foreach (string sValue in sParam)
                     {
-                        sText = sValue;
-                        sLabel += sText + " ";
+                        sLabel += sValue + " ";
                     }
                     return sLabel.Trim();
                 }
@@ -200,18 +199,18 @@ namespace VELROREN
                 //Find Placeholders '(&1)'
                 do
                 {
-                    int iFound = sLabel1.IndexOf("(&");
+                    int iFound = sRest.IndexOf("(&");
                     if (iFound >= 0)
                     {
                         // iEnd is the count of characters between "(&" and ")" plus one, so
                         // "(&12)" gives 3 and a length of 2 digits is parsed.
-                        int iEnd = sLabel1.IndexOf(")", iFound) - iFound - 1;
+                        int iEnd = sRest.IndexOf(")", iFound) - iFound - 1;
                         // No closing ")" makes iEnd negative, so the rest is copied as is and the
                         // loop ends.
                         if (iEnd > 0)
                         {
-                            sLabel += sLabel1.Substring(0, iFound);
-                            if (int.TryParse(sLabel1.Substring(iFound + "(&".Length, iEnd - 1), out iParam))
+                            sLabel += sRest.Substring(0, iFound);
+                            if (int.TryParse(sRest.Substring(iFound + "(&".Length, iEnd - 1), out iParam))
                             {
                                 try
                                 {
@@ -227,17 +226,17 @@ namespace VELROREN
                             {
                                 sLabel += "?";
                             }
-                            sLabel1 = sLabel1.Substring(sLabel1.IndexOf(")", iFound) + ")".Length);
+                            sRest = sRest.Substring(sRest.IndexOf(")", iFound) + ")".Length);
                         }
                         else
                         {
-                            sLabel += sLabel1;
+                            sLabel += sRest;
                             break;
                         }
                     }
                     else
                     {
-                        sLabel += sLabel1;
+                        sLabel += sRest;
                         break;
                     }
                 }
@@ -249,7 +248,7 @@ namespace VELROREN
             {
                 // On any error the text from the first unprocessed placeholder onward is returned,
                 // not the full result.
-                return sLabel1;
+                return sRest;
             }
         }
     }
