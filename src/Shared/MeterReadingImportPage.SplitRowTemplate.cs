@@ -31,18 +31,18 @@ namespace Shared
                 
                 // Column order here sets each label's index below: index 0 is the narrow
                 // row-number column, and 1 to 10 hold Col01 to Col10.
-                var colorColumns = new Grid();
-				colorColumns.ColumnDefinitions.Add(column0);
-				colorColumns.ColumnDefinitions.Add(column1);
-				colorColumns.ColumnDefinitions.Add(column2);
-				colorColumns.ColumnDefinitions.Add(column3);
-				colorColumns.ColumnDefinitions.Add(column4);
-				colorColumns.ColumnDefinitions.Add(column5);
-				colorColumns.ColumnDefinitions.Add(column6);
-				colorColumns.ColumnDefinitions.Add(column7);
-				colorColumns.ColumnDefinitions.Add(column8);
-				colorColumns.ColumnDefinitions.Add(column9);
-				colorColumns.ColumnDefinitions.Add(column10);
+                var rowGrid = new Grid();
+				rowGrid.ColumnDefinitions.Add(column0);
+				rowGrid.ColumnDefinitions.Add(column1);
+				rowGrid.ColumnDefinitions.Add(column2);
+				rowGrid.ColumnDefinitions.Add(column3);
+				rowGrid.ColumnDefinitions.Add(column4);
+				rowGrid.ColumnDefinitions.Add(column5);
+				rowGrid.ColumnDefinitions.Add(column6);
+				rowGrid.ColumnDefinitions.Add(column7);
+				rowGrid.ColumnDefinitions.Add(column8);
+				rowGrid.ColumnDefinitions.Add(column9);
+				rowGrid.ColumnDefinitions.Add(column10);
 
                 // Resolved once per cell and reused for all eleven labels, so every column shares
                 // one platform-dependent small size.
@@ -80,41 +80,41 @@ namespace Shared
 				label0.FontSize = microSize;
                 label0.SetValue(VisualElement.OpacityProperty, 0.65);
                 label0.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Center);
-				colorColumns.Children.Add(label0);
+				rowGrid.Children.Add(label0);
 				label1.SetValue(Grid.ColumnProperty, 1);
 				label1.FontSize = microSize;
-				colorColumns.Children.Add(label1);
+				rowGrid.Children.Add(label1);
 				label2.SetValue(Grid.ColumnProperty, 2);
 				label2.FontSize = microSize;
-				colorColumns.Children.Add(label2);
+				rowGrid.Children.Add(label2);
 				label3.SetValue(Grid.ColumnProperty, 3);
 				label3.FontSize = microSize;
-				colorColumns.Children.Add(label3);
+				rowGrid.Children.Add(label3);
 				label4.SetValue(Grid.ColumnProperty, 4);
 				label4.FontSize = microSize;
-				colorColumns.Children.Add(label4);
+				rowGrid.Children.Add(label4);
 				label5.SetValue(Grid.ColumnProperty, 5);
 				label5.FontSize = microSize;
-				colorColumns.Children.Add(label5);
+				rowGrid.Children.Add(label5);
 				label6.SetValue(Grid.ColumnProperty, 6);
 				label6.FontSize = microSize;
-				colorColumns.Children.Add(label6);
+				rowGrid.Children.Add(label6);
 				label7.SetValue(Grid.ColumnProperty, 7);
 				label7.FontSize = microSize;
-				colorColumns.Children.Add(label7);
+				rowGrid.Children.Add(label7);
 				label8.SetValue(Grid.ColumnProperty, 8);
 				label8.FontSize = microSize;
-				colorColumns.Children.Add(label8);
+				rowGrid.Children.Add(label8);
 				label9.SetValue(Grid.ColumnProperty, 9);
 				label9.FontSize = microSize;
-				colorColumns.Children.Add(label9);
+				rowGrid.Children.Add(label9);
 				// The index must stay below the eleven column definitions, or the label is placed
 				// in the last column on top of another.
 				label10.SetValue(Grid.ColumnProperty, 10);
 				label10.FontSize = microSize;
-				colorColumns.Children.Add(label10);
+				rowGrid.Children.Add(label10);
 				
-                viewCell.View = colorColumns;
+                viewCell.View = rowGrid;
                 return viewCell;
 			});
         }
