@@ -574,8 +574,8 @@ namespace Shared
 									await stream.WriteLineAsync(line);
 								}
 							}
-							string errormessage;
-							if (AppGlobal.CopyToPublicDirectory(uniqueFileName, out errormessage, "", true) == true)
+							string sSharePath;
+							if (AppGlobal.CopyToPublicDirectory(uniqueFileName, out sSharePath, "", true) == true)
 							{
 								string sMsgInformation = mdlFunctions.Literal("Datei wurde erstellt und in Dokumente-Ordner kopiert: ((&01)).", "SYS_MsgInfoFileCreated", "", new string[] { uniqueFileName });
 								Toast.MakeText(global::Android.App.Application.Context, sMsgInformation, ToastLength.Long).Show();
@@ -583,10 +583,10 @@ namespace Shared
 							else
 							{
 								// Only when the public copy fails does the local path get stored
-								// in errormessage, and that variable then holds the file to share;
+								// in sSharePath, and that variable then holds the file to share;
 								// after a successful copy it holds what CopyToPublicDirectory
 								// wrote.
-								errormessage = path;
+								sSharePath = path;
 							}
 							try
 							{
@@ -594,11 +594,11 @@ namespace Shared
 								Android.Net.Uri fileuri;
 								if (Build.VERSION.SdkInt >= BuildVersionCodes.Nougat)
 								{
-									fileuri = AndroidX.Core.Content.FileProvider.GetUriForFile(global::Android.App.Application.Context, global::Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(errormessage));
+									fileuri = AndroidX.Core.Content.FileProvider.GetUriForFile(global::Android.App.Application.Context, global::Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(sSharePath));
 								}
 								else
 								{
-									fileuri = Android.Net.Uri.FromFile(new Java.IO.File(errormessage));
+									fileuri = Android.Net.Uri.FromFile(new Java.IO.File(sSharePath));
 								}
 								Intent intent = new Intent(Intent.ActionSend);
 								intent.SetDataAndType(fileuri, "text/csv");
