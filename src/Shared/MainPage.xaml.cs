@@ -279,7 +279,7 @@ namespace Shared
 			}
 		}
 
-		private async void OnTapGestureRecognizer2Tapped(object sender, EventArgs args)
+		private async void OnAddReadingTapped(object sender, EventArgs args)
 		{
 			try
 			{
