@@ -64,9 +64,9 @@ namespace Shared
                 lblDescription.Text = mdlFunctions.Literal("Description", "lblDescription.Text");
                 lblCreatedTime.Text = mdlFunctions.Literal("Created", "lblCreatedTime.Text");
 
-                ((MenuItem)this.ToolbarItems[0]).Text = mdlFunctions.Literal("Save", "SYS_abbSave.Label");
-                ((MenuItem)this.ToolbarItems[1]).Text = mdlFunctions.Literal("Cancel", "SYS_abbCancel.Label");
-                if (this.ToolbarItems.Count > 2) { ((MenuItem)this.ToolbarItems[2]).Text = mdlFunctions.Literal("Delete", "SYS_abbDelete.Label"); }
+                this.ToolbarItems[0].Text = mdlFunctions.Literal("Save", "SYS_abbSave.Label");
+                this.ToolbarItems[1].Text = mdlFunctions.Literal("Cancel", "SYS_abbCancel.Label");
+                if (this.ToolbarItems.Count > 2) { this.ToolbarItems[2].Text = mdlFunctions.Literal("Delete", "SYS_abbDelete.Label"); }
 
                 bool.TryParse(AppGlobal.getRoamingSetting("bFlashlight", false).ToString(), out _bFlashlight);
                 if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ",")
