@@ -268,7 +268,7 @@ namespace Shared
                     if (iResult == 0)
                     {
                         // to initialize saved foreground data
-                        int iPrevMeterReading_Id = 0;
+                        int iNextMeterReading_Id = 0;
                         int iVersionNr = 0;
                         double dPrevMeterQuantity = 0;
 
@@ -283,7 +283,7 @@ namespace Shared
                         var listItems = this.DefaultViewModel.Readings.Where(item => (item.ReadingTime > dReadingTime) & (item.VersionNr == iVersionNr)).OrderBy(item => item.ReadingTime);
                         if (listItems.Count() != 0)
                         {
-                            iPrevMeterReading_Id = listItems.First().MeterReading_Id;
+                            iNextMeterReading_Id = listItems.First().MeterReading_Id;
                             listItems = this.DefaultViewModel.Readings.Where(item => (item.ReadingTime < dReadingTime) & (item.VersionNr == iVersionNr)).OrderByDescending(item => item.ReadingTime);
                             // If there is no earlier reading, the version's start quantity becomes
                             // the new baseline. For example, with start 100 and next reading 180,
@@ -306,7 +306,7 @@ namespace Shared
                         }
 
                         // delete item from database
-                        if (await App.ViewModel.DeleteMeterReadingAsync(_iUniqueID[0], iPrevMeterReading_Id, dPrevMeterQuantity))
+                        if (await App.ViewModel.DeleteMeterReadingAsync(_iUniqueID[0], iNextMeterReading_Id, dPrevMeterQuantity))
                         {
                             _bIsSaved = true;
                             await Navigation.PopAsync();
