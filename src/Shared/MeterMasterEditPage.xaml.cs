@@ -749,7 +749,7 @@ namespace Shared
 		
 		private async Task<Boolean> ValidateData() //Eingaben validieren
 		{
-			double DummyValue=0;
+			double dblStartQuantity=0;
 			
 			if (string.IsNullOrEmpty(txtTitle.Text))
 			{			
@@ -783,9 +783,9 @@ namespace Shared
 				return false;
 			}
 			
-			// DummyValue keeps the parsed start reading for the direction checks below, so the
+			// dblStartQuantity keeps the parsed start reading for the direction checks below, so the
 			// parse must stay ahead of them.
-			if (! double.TryParse(txtStartQuantity.Text, out DummyValue))
+			if (! double.TryParse(txtStartQuantity.Text, out dblStartQuantity))
 			{
 				await mdlFunctions.MsgBox("Bitte geben Sie eine gültige Zahl ein.", "", null, "SYS_MsgWarningInvalidNumber");
 				txtStartQuantity.Focus();
@@ -879,7 +879,7 @@ namespace Shared
 						// Counting down, the start reading is the highest value, so the first
 						// reading may not exceed it. Example: start 500, first reading 480 passes;
 						// start 450 fails.
-						if(DummyValue < readings.First().MeterQuantity)
+						if(dblStartQuantity < readings.First().MeterQuantity)
 						{
 							await mdlFunctions.MsgBox("Der Anfangsstand darf nicht niedriger sein als der Zählerstand der ersten Ablesung ((&01)).", this.lblStartQuantity.Text, null, "MsgWarningStartQuantityLessThanReadingQuantity", "", -1, -1, this, readings.First().MeterQuantity.ToString());
 
@@ -902,7 +902,7 @@ namespace Shared
 					{
 						// Counting up, the start reading is the lowest value. Example: start 100,
 						// first reading 120 passes; start 130 fails.
-						if(DummyValue > readings.First().MeterQuantity)
+						if(dblStartQuantity > readings.First().MeterQuantity)
 						{
 							await mdlFunctions.MsgBox("Der Anfangsstand darf nicht höher sein als der Zählerstand der ersten Ablesung ((&01)).", this.lblStartQuantity.Text, null, "MsgWarningStartQuantityMoreThanReadingQuantity", "", -1, -1, this, readings.First().MeterQuantity.ToString());
 							this.txtStartQuantity.Focus();
