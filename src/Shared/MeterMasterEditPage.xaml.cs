@@ -215,17 +215,17 @@ namespace Shared
 								// contradict.
 								switch(DefaultViewModel.Item.CountDesc)
 								{
-									case 0: //Aufwärts
+									case (int)MainViewModel.eCountDirections.Ascending: //Aufwärts
 										cboCountDirection.ItemsSource=App.ViewModel.Directions.Where(direction=>direction.UniqueId != 1.ToString()); //1 = Abwärts
 										break;
-									case 1://Abwärts
+									case (int)MainViewModel.eCountDirections.Descending://Abwärts
 										cboCountDirection.ItemsSource=App.ViewModel.Directions.Where(direction=>direction.UniqueId != 0.ToString()); //0 = Aufwärts
 										break;			
 									// For "both", the allowed choices follow the signs actually
 									// recorded: both signs keep only "both", one sign excludes the
 									// opposite direction, and only zero consumptions leave the
 									// list unchanged.
-									case 2: //Beides
+									case (int)MainViewModel.eCountDirections.Bidirectional: //Beides
 									
 										//Es muss gecheckt werden, ob die Werte (-20, +20 etc) auftreten!										
 										bool bHasPositve=false;

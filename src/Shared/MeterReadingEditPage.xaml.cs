@@ -513,7 +513,7 @@ namespace Shared
             }
 
             // Check for meterquantity value
-            if (this.DefaultViewModel.Item.CountDesc == 1)
+            if (this.DefaultViewModel.Item.CountDesc == (int)MainViewModel.eCountDirections.Descending)
             {
                 // descending counter
 
@@ -564,7 +564,7 @@ namespace Shared
                 }
 
             }
-            else if (this.DefaultViewModel.Item.CountDesc != 2)
+            else if (this.DefaultViewModel.Item.CountDesc != (int)MainViewModel.eCountDirections.Bidirectional)
             {
                 // ascending counter
                 // check with first previous meter reading of that version

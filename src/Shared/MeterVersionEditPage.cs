@@ -411,7 +411,7 @@ namespace Shared
                 // CountDesc 1 requires the start reading not to be lower than the earliest
                 // reading. Example: first reading 120.5, start 100, so refused. CountDesc 2 skips
                 // the quantity check, and any other value requires the start not to be higher.
-                if (DefaultViewModel.Item.CountDesc == 1)
+                if (DefaultViewModel.Item.CountDesc == (int)MainViewModel.eCountDirections.Descending)
                 {
                     readings = from item in DefaultViewModel.Readings
                                where item.VersionNr == iVersionNr
@@ -428,7 +428,7 @@ namespace Shared
                         }
                     }
                 }
-                else if (DefaultViewModel.Item.CountDesc != 2)
+                else if (DefaultViewModel.Item.CountDesc != (int)MainViewModel.eCountDirections.Bidirectional)
                 {
                     readings = from item in DefaultViewModel.Readings
                                where item.VersionNr == iVersionNr
