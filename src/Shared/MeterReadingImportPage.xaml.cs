@@ -377,19 +377,19 @@ namespace Shared
 
 				ItemViewModel item = null;
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(0).ToString(), Title = " " };
+				item = new ItemViewModel() { UniqueId = 0.ToString(), Title = " " };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(1).ToString(), Title = ";" };
+				item = new ItemViewModel() { UniqueId = 1.ToString(), Title = ";" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(2).ToString(), Title = "," };
+				item = new ItemViewModel() { UniqueId = 2.ToString(), Title = "," };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(3).ToString(), Title = "|" };
+				item = new ItemViewModel() { UniqueId = 3.ToString(), Title = "|" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(4).ToString(), Title = "Tab" };
+				item = new ItemViewModel() { UniqueId = 4.ToString(), Title = "Tab" };
 				Items.Add(item);
 
 				cboTZ.ItemsSource = Items;
@@ -400,37 +400,37 @@ namespace Shared
 				// rows, SelectedText and SelectedItem.
 				Items = new ObservableCollection<ItemViewModel>();
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(0).ToString(), Title = " " };
+				item = new ItemViewModel() { UniqueId = 0.ToString(), Title = " " };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(1).ToString(), Title = "A" };
+				item = new ItemViewModel() { UniqueId = 1.ToString(), Title = "A" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(2).ToString(), Title = "B" };
+				item = new ItemViewModel() { UniqueId = 2.ToString(), Title = "B" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(3).ToString(), Title = "C" };
+				item = new ItemViewModel() { UniqueId = 3.ToString(), Title = "C" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(4).ToString(), Title = "D" };
+				item = new ItemViewModel() { UniqueId = 4.ToString(), Title = "D" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(5).ToString(), Title = "E" };
+				item = new ItemViewModel() { UniqueId = 5.ToString(), Title = "E" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(6).ToString(), Title = "F" };
+				item = new ItemViewModel() { UniqueId = 6.ToString(), Title = "F" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(7).ToString(), Title = "G" };
+				item = new ItemViewModel() { UniqueId = 7.ToString(), Title = "G" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(8).ToString(), Title = "H" };
+				item = new ItemViewModel() { UniqueId = 8.ToString(), Title = "H" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(9).ToString(), Title = "I" };
+				item = new ItemViewModel() { UniqueId = 9.ToString(), Title = "I" };
 				Items.Add(item);
 
-				item = new ItemViewModel() { UniqueId = Convert.ToInt32(10).ToString(), Title = "J" };
+				item = new ItemViewModel() { UniqueId = 10.ToString(), Title = "J" };
 				Items.Add(item);
 
 				cboColMeterQuantity.ItemsSource = Items;
