@@ -30,8 +30,8 @@ namespace VELROREN.Controls
 
             if (Control != null)
             {
-                if (((CustomButton)((object)e.NewElement)).AllCaps == false) Control.SetAllCaps(false);
-                Thickness padding = ((CustomButton)((object)e.NewElement)).Padding;
+                if (((CustomButton)e.NewElement).AllCaps == false) Control.SetAllCaps(false);
+                Thickness padding = ((CustomButton)e.NewElement).Padding;
                 // Thickness values are cast to int and passed to SetPadding, which takes pixels.
                 Control.SetPadding(((int)padding.Left), ((int)padding.Top), ((int)padding.Right), ((int)padding.Bottom));
 

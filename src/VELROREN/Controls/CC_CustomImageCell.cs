@@ -17,7 +17,7 @@ namespace VELROREN.Controls
         {
             var linearLayout = (LinearLayout)base.GetCellCore(item, convertView, parent, context);
             // The image is the first child of the cell layout that the base renderer builds.
-            ImageView imageView = (ImageView)(((((linearLayout)?.GetChildAt(0)))));
+            ImageView imageView = (ImageView)linearLayout?.GetChildAt(0);
              imageView.SetScaleType(ImageView.ScaleType.CenterCrop);
             return linearLayout;
         }

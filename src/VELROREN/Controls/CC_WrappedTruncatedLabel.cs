@@ -30,11 +30,11 @@ namespace VELROREN.Controls
                     // A renderer reused for another element drops the handler added for the last one.
                     Control.LayoutChange -= Control_LayoutChange;
                     // A positive MaxLines truncates at that count with an ellipsis at the end.
-                    if (((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines > 0)
+                    if (((WrappedTruncatedLabel)e.NewElement).MaxLines > 0)
                     {
                         Control.Ellipsize = TextUtils.TruncateAt.End;
-                        Control.SetMaxLines(((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines);
-                        if (((WrappedTruncatedLabel)((object)e.NewElement)).MaxLines > 1)
+                        Control.SetMaxLines(((WrappedTruncatedLabel)e.NewElement).MaxLines);
+                        if (((WrappedTruncatedLabel)e.NewElement).MaxLines > 1)
                         {
                             Control.SetSingleLine(false);
                         }
