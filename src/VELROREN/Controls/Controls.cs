@@ -127,11 +127,11 @@ namespace VELROREN.Controls
 						if (!string.IsNullOrEmpty(containsStringName))
 						{
 							var isExistName = false;
-							var lfieldsProperty = parentElement.GetType().GetRuntimeFields().Where(w => w.Name.ToLower().Contains(containsStringName.ToLower())).ToList();
-							foreach (var field in lfieldsProperty)
+							var matchingFields = parentElement.GetType().GetRuntimeFields().Where(w => w.Name.ToLower().Contains(containsStringName.ToLower())).ToList();
+							foreach (var field in matchingFields)
 							{
-								var obj = field.GetValue(parentElement);
-								if (obj is T && obj == item)
+								var fieldValue = field.GetValue(parentElement);
+								if (fieldValue is T && fieldValue == item)
 								{
 									isExistName = true;
 									break;
