@@ -91,14 +91,14 @@ namespace VELROREN
             {
                 // Every .db3 file in subfolders is listed as well. Inserting at index 0 reverses
                 // the enumeration order, so the last file enumerated is shown first.
-                foreach (string File in Directory.EnumerateFiles(sPath, "*.db3", System.IO.SearchOption.AllDirectories))
+                foreach (string sFile in Directory.EnumerateFiles(sPath, "*.db3", System.IO.SearchOption.AllDirectories))
                 {
-                    FileInfo info = new FileInfo(File);
+                    FileInfo info = new FileInfo(sFile);
                     items.Insert(0, new ItemViewModel
                     {
-                        Title =  Path.GetFileName(File),
+                        Title =  Path.GetFileName(sFile),
                         Subtitle = info.CreationTime.ToShortDateString() + " " + info.CreationTime.ToShortTimeString() + "   (" + Math.Round((double)info.Length / 1024, 1).ToString() + " KB)",
-                        Content = File
+                        Content = sFile
                     });
                 }
             }
