@@ -169,9 +169,9 @@ namespace VELROREN
         {
             try
             {
-                // This page never handles the picker result itself. The value 1 tags the result
+                // This page never handles the picker result itself. The Picker value tags the result
                 // type that App.ActivityResultType holds when the activity result comes back.
-                App.ActivityResultType = 1;
+                App.ActivityResultType = (int)mdlConst.eOneDriveRequest.Picker;
                 Android.Content.Intent intent = new Android.Content.Intent(CrossCurrentActivity.Current.Activity, typeof(Droid.OneDrivePickerActivity));
                 CrossCurrentActivity.Current.Activity.StartActivityForResult(intent, 0);
             }
