@@ -86,8 +86,7 @@ namespace VELROREN {
 					} catch {
 						sPath = _sOpenArgs;
 					}
-					Color c = new Color(0, 0, 0, 0.5);
-					pnlTitle.BackgroundColor = c;
+					pnlTitle.BackgroundColor = new Color(0, 0, 0, 0.5);
 
 					lblTitle.Text = mdlFunctions.Literal("Set picture", "SYS_abbLoadImage.Label");
 
