@@ -503,7 +503,7 @@ namespace Shared
                     // Both labels start from the caption colour, which is what stays when the
                     // change is below the threshold.
                     Color colorChangeToLastYearsMonth = lblChangeToLastMonthCaption.TextColor;
-                    var markets = new List<ReadingItemViewModel>();
+                    var comparisonReadings = new List<ReadingItemViewModel>();
                     // Steps forward a day, back a month, then back a day, so month-end readings
                     // match the previous month-end. For example, 30 Apr gives 1 May, then 1 Apr,
                     // then 31 Mar, where AddMonths(-1) alone would give 30 Mar. The match below is
@@ -514,10 +514,10 @@ namespace Shared
                     DateTime dVorjahresmonat = rivm.ReadingTime.AddDays(1).AddYears(-1).AddDays(-1);
 
                     grdChange.IsVisible = true;
-                    markets = (from r in DefaultViewModel.StatisticValues where r.ReadingTime == dVormonat select r).ToList();
-                    if (markets.Count() > 0)
+                    comparisonReadings = (from r in DefaultViewModel.StatisticValues where r.ReadingTime == dVormonat select r).ToList();
+                    if (comparisonReadings.Count() > 0)
                     {
-                        double dValue = (rivm.Consumption - markets.First().Consumption) / markets.First().Consumption;
+                        double dValue = (rivm.Consumption - comparisonReadings.First().Consumption) / comparisonReadings.First().Consumption;
                         lblChangeToLastMonth.Text = dValue.ToString("P");
                         // Changes within half a percent either way keep the caption's text colour.
                         // For example, 0.004 stays plain, 0.005 turns red and -0.005 turns lime.
@@ -530,10 +530,10 @@ namespace Shared
                         lblChangeToLastMonth.Text = "-";
                     lblChangeToLastMonth.TextColor = colorChangeToLastMonth;
 
-                    markets = (from r in DefaultViewModel.StatisticValues where r.ReadingTime == dVorjahresmonat select r).ToList();
-                    if (markets.Count() > 0)
+                    comparisonReadings = (from r in DefaultViewModel.StatisticValues where r.ReadingTime == dVorjahresmonat select r).ToList();
+                    if (comparisonReadings.Count() > 0)
                     {
-                        double dValue = (rivm.Consumption - markets.First().Consumption) / markets.First().Consumption;
+                        double dValue = (rivm.Consumption - comparisonReadings.First().Consumption) / comparisonReadings.First().Consumption;
                         lblChangeToLastYearsMonth.Text = dValue.ToString("P");
                         if (dValue >= 0.005)
                             colorChangeToLastYearsMonth = Color.Red;
@@ -563,30 +563,30 @@ namespace Shared
             try
             {
                 List<ItemViewModel> items = new List<ItemViewModel>();
-                ItemViewModel printViewModel = null;
+                ItemViewModel statisticItem = null;
 
                 // Display order differs from the ids. LoadChartContents switches on UniqueId,
                 // while the layout code in SetUI compares list positions.
-                printViewModel = new ItemViewModel { UniqueId = "1", Title = mdlFunctions.Literal("Letzte 12 Monate", "LitStatisticLast12Months") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "1", Title = mdlFunctions.Literal("Letzte 12 Monate", "LitStatisticLast12Months") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "6", Title = mdlFunctions.Literal("12 Monate ab", "LitStatistic12MonthsFrom") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "6", Title = mdlFunctions.Literal("12 Monate ab", "LitStatistic12MonthsFrom") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "2", Title = mdlFunctions.Literal("Jahresstatistik", "LitStatisticYear") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "2", Title = mdlFunctions.Literal("Jahresstatistik", "LitStatisticYear") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "3", Title = mdlFunctions.Literal("Monatsstatistik", "LitStatisticMonth") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "3", Title = mdlFunctions.Literal("Monatsstatistik", "LitStatisticMonth") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "4", Title = mdlFunctions.Literal("Jahressummen", "LitStatisticYears") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "4", Title = mdlFunctions.Literal("Jahressummen", "LitStatisticYears") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "7", Title = mdlFunctions.Literal("Jahressummen ab", "LitStatisticYearsFrom") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "7", Title = mdlFunctions.Literal("Jahressummen ab", "LitStatisticYearsFrom") };
+                items.Add(statisticItem);
 
-                printViewModel = new ItemViewModel { UniqueId = "5", Title = mdlFunctions.Literal("Liste", "LitStatisticList") };
-                items.Add(printViewModel);
+                statisticItem = new ItemViewModel { UniqueId = "5", Title = mdlFunctions.Literal("Liste", "LitStatisticList") };
+                items.Add(statisticItem);
 
                 cboStatistic.ItemsSource = items.AsEnumerable();
                 // Starts on "last 12 months", id 1.
