@@ -63,7 +63,7 @@ namespace Shared
 
                 string[] arrList = null;
 
-                bool bShare = false; // Open externally
+                bool bOpenExternally = false; // Open externally
                 // This is set before either branch runs, so it stays true even when a check below
                 // returns early.
                 _bPdfIsCreated = true;
@@ -179,7 +179,7 @@ namespace Shared
                         path = Android.Net.Uri.FromFile(new File(file));
                     }
 
-                    if (bShare)
+                    if (bOpenExternally)
                     {
                         Intent intent = new Intent(Intent.ActionView);
                         intent.SetDataAndType(path, "application/pdf");
