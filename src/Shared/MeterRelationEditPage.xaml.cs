@@ -256,8 +256,8 @@ namespace Shared
 						{
 							try
 							{
-								int l = await mdlFunctions.MsgBox("Wollen Sie Ihre Änderungen speichern?","",new List<string>(){"YES","NO"},"SYS_MsgAskForSave","", -1, -1, this, null);
-								if (l == 0)
+								int iRet = await mdlFunctions.MsgBox("Wollen Sie Ihre Änderungen speichern?","",new List<string>(){"YES","NO"},"SYS_MsgAskForSave","", -1, -1, this, null);
+								if (iRet == 0)
 								{
 									// save and then close page
 									if (await SaveData())
@@ -266,7 +266,7 @@ namespace Shared
 										await Navigation.PopAsync();
 									}
 								}
-								else if (l == 1)
+								else if (iRet == 1)
 								{
 									// Marked as saved so that the pop it triggers does not ask
 									// again.
@@ -305,11 +305,11 @@ namespace Shared
 
 			try
 			{
-				bool bVisible = false;
+				bool bSum = false;
 
 				if (cboType.SelectedIndex == 1)
 				{
-					bVisible = true;
+					bSum = true;
 					lblMeter1_Id.Text = VELROREN.mdlFunctions.Literal("Zähler", "lblMeter1_Id_Add.Text");
 				}
 				else
@@ -317,11 +317,11 @@ namespace Shared
 					lblMeter1_Id.Text = mdlFunctions.Literal("Zähler (Dividend)","lblMeter1_Id.Text");
 				}
 
-				lblMeter2_Id.IsVisible = !bVisible;
-				cboMeter2_Id.IsVisible = !bVisible;
-				cboMeter2b_Id.IsVisible = !bVisible;
-				cboMeter2c_Id.IsVisible = !bVisible;
-				cboMeter2d_Id.IsVisible = !bVisible;
+				lblMeter2_Id.IsVisible = !bSum;
+				cboMeter2_Id.IsVisible = !bSum;
+				cboMeter2b_Id.IsVisible = !bSum;
+				cboMeter2c_Id.IsVisible = !bSum;
+				cboMeter2d_Id.IsVisible = !bSum;
 
 			}
 			catch (Exception ex)
@@ -368,25 +368,25 @@ namespace Shared
 					// lookup failure means no such parent, so the page is simply popped instead.
 					if (_iNewID == 0)
 					{
-						int iSort = 0;
+						int iPopPage = 0;
 						try
 						{
 							MeterRelationPage multipage = (MeterRelationPage)Parent;
 
-							MeterRelationChartPage page1 = (MeterRelationChartPage)multipage.Children.First();
+							MeterRelationChartPage chartPage = (MeterRelationChartPage)multipage.Children.First();
 
 							// Clearing IsDataLoaded makes the chart page reload with the saved
 							// values.
-							page1.DefaultViewModel.IsDataLoaded = false;
+							chartPage.DefaultViewModel.IsDataLoaded = false;
 							multipage.Title = txtTitle.Text;
-							multipage.CurrentPage = page1;
+							multipage.CurrentPage = chartPage;
 						}
 						catch
 						{
-							iSort = 1;
+							iPopPage = 1;
 						}
 
-						if (iSort == 1)
+						if (iPopPage == 1)
 						{
 							await Navigation.PopAsync(false);
 						}
