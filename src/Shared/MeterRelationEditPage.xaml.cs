@@ -609,9 +609,7 @@ namespace Shared
 				{
 					// Errors are reported and treated as no changes, so back navigation then
 					// proceeds without asking.
-					RelationItemViewModel i = (RelationItemViewModel)Item;
-
-					if (txtTitle.Text != i.Title)
+					if (txtTitle.Text != Item.Title)
 					{
 						return true;
 					}
@@ -647,7 +645,7 @@ namespace Shared
 					{
 						return true;
 					}
-					if (txtDescription.Text != i.Description)
+					if (txtDescription.Text != Item.Description)
 					{
 						return true;
 					}
