@@ -809,11 +809,11 @@ namespace Shared
 						newchartitems.Add(new Series() { Color = Color.FromHex(strSeriesColor1), Type = ChartType.Line, Points = chartItems });
 						if (bMonthStatistic && chartItems2.Count > 0)
 						{
-							var iAversGraphColor = Color.FromHex(strSeriesColor3);
+							var previousYearColor = Color.FromHex(strSeriesColor3);
 							newchartitems[0].Legend = dDate.ToString("MMMM yyyy");
 							// For lines, the previous year is inserted at index 0 so the current
 							// month is drawn after it.
-							newchartitems.Insert(0, new Series() { Color = iAversGraphColor, Type = ChartType.Line, Points = chartItems2, Legend = dDate.AddYears(-1).ToString("MMMM yyyy") });
+							newchartitems.Insert(0, new Series() { Color = previousYearColor, Type = ChartType.Line, Points = chartItems2, Legend = dDate.AddYears(-1).ToString("MMMM yyyy") });
 							this.LineChart.Spacing = 6;
 						}
 						break;
