@@ -279,7 +279,7 @@ namespace Shared
 					}
 
 					Android.Net.Uri sPdfFileUri;
-					if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+					if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
 					{
 						sPdfFileUri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(sFileName_FullName));
 					}
