@@ -641,7 +641,7 @@ namespace Shared
 						if (this.DefaultViewModel.StatisticValues.Count > 0)
 						{
 							//Review date span:
-							if (((ReadingItemViewModel)this.DefaultViewModel.StatisticValues.Last()).ReadingTime.Year - ((ReadingItemViewModel)this.DefaultViewModel.StatisticValues.First()).ReadingTime.Year > 9) bSmallYearFormat = true;
+							if (this.DefaultViewModel.StatisticValues.Last().ReadingTime.Year - this.DefaultViewModel.StatisticValues.First().ReadingTime.Year > 9) bSmallYearFormat = true;
 						}
 
 						foreach (var r in this.DefaultViewModel.StatisticValues)
@@ -696,7 +696,7 @@ namespace Shared
 						if (this.DefaultViewModel.StatisticValues.Count > 0)
 						{
 							//Review date span:
-							if (((ReadingItemViewModel)this.DefaultViewModel.StatisticValues.Last()).ReadingTime.Year - ((ReadingItemViewModel)this.DefaultViewModel.StatisticValues.First()).ReadingTime.Year > 5) bSmallYearFormat = true;
+							if (this.DefaultViewModel.StatisticValues.Last().ReadingTime.Year - this.DefaultViewModel.StatisticValues.First().ReadingTime.Year > 5) bSmallYearFormat = true;
 						}
 
 						//Consumption of first year
@@ -955,7 +955,7 @@ namespace Shared
 				int iCounter = DateTime.Today.Year - 10;
 				try
 				{
-					iCounter = ((ReadingItemViewModel)this.DefaultViewModel.StatisticValues.OrderBy(r => r.ReadingTime).First()).ReadingTime.Year;
+					iCounter = this.DefaultViewModel.StatisticValues.OrderBy(r => r.ReadingTime).First().ReadingTime.Year;
 				}
 				catch
 				{
