@@ -228,7 +228,7 @@ namespace Shared
 					var pdfImage = XImage.FromStream(ScreenImageStream);
 					// The screenshot is scaled to the page with a 25 pt margin on the left, right
 					// and bottom.
-					ScreenShotGraphics.DrawImage(pdfImage, iLeftSpace, 00, ScreenShotPage.Width - (iLeftSpace * 2), ScreenShotPage.Height - iLeftSpace);
+					ScreenShotGraphics.DrawImage(pdfImage, iLeftSpace, 0, ScreenShotPage.Width - (iLeftSpace * 2), ScreenShotPage.Height - iLeftSpace);
 
 					// Create a font
 					XFont xfont;
@@ -334,11 +334,11 @@ namespace Shared
 					string[] sPdfTemplate = new string[] {
 						sReadingTime,
 						new string(' ', 20 - sReadingTime.Length),
-						new string('\x20', 5 - sRowData.VersionNr.ToString().Length),
+						new string(' ', 5 - sRowData.VersionNr.ToString().Length),
 						sRowData.VersionNr.ToString(),
-						new string('\x20', 22 - sRowData.MeterQuantity.ToString("N2").Length),
+						new string(' ', 22 - sRowData.MeterQuantity.ToString("N2").Length),
 						sRowData.MeterQuantity.ToString("N2"),
-						new string('\x20', 18 - sRowData.Consumption.ToString("N2").Length),
+						new string(' ', 18 - sRowData.Consumption.ToString("N2").Length),
 						sRowData.Consumption.ToString("N2")
 					};
 
@@ -925,25 +925,25 @@ namespace Shared
 				var items = new List<VELROREN.ViewModels.ItemViewModel>();
 				VELROREN.ViewModels.ItemViewModel ContentItem = null;
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 1.ToString(), Title = mdlFunctions.Literal("Letzte 12 Monate", "LitStatisticLast12Months") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "1", Title = mdlFunctions.Literal("Letzte 12 Monate", "LitStatisticLast12Months") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 6.ToString(), Title = mdlFunctions.Literal("12 Monate ab", "LitStatistic12MonthsFrom") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "6", Title = mdlFunctions.Literal("12 Monate ab", "LitStatistic12MonthsFrom") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 2.ToString(), Title = mdlFunctions.Literal("Jahresstatistik", "LitStatisticYear") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "2", Title = mdlFunctions.Literal("Jahresstatistik", "LitStatisticYear") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 3.ToString(), Title = mdlFunctions.Literal("Monatsstatistik", "LitStatisticMonth") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "3", Title = mdlFunctions.Literal("Monatsstatistik", "LitStatisticMonth") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 4.ToString(), Title = mdlFunctions.Literal("Jahressummen", "LitStatisticYears") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "4", Title = mdlFunctions.Literal("Jahressummen", "LitStatisticYears") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 7.ToString(), Title = mdlFunctions.Literal("Jahressummen ab", "LitStatisticYearsFrom") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "7", Title = mdlFunctions.Literal("Jahressummen ab", "LitStatisticYearsFrom") };
 				items.Add(ContentItem);
 
-				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = 5.ToString(), Title = mdlFunctions.Literal("Liste", "LitStatisticList") };
+				ContentItem = new VELROREN.ViewModels.ItemViewModel() { UniqueId = "5", Title = mdlFunctions.Literal("Liste", "LitStatisticList") };
 				items.Add(ContentItem);
 
 				this.cboStatistic.ItemsSource = items.AsEnumerable();
