@@ -170,7 +170,7 @@ namespace Shared
 
                     //Open PDF externally or share it
                     Android.Net.Uri path;
-                    if ((int)BuildVersionCodes.N <= (int)Build.VERSION.SdkInt)
+                    if (BuildVersionCodes.N <= Build.VERSION.SdkInt)
                     {
                         path = FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new File(file));
                     }

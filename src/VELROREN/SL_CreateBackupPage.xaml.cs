@@ -81,7 +81,7 @@ namespace VELROREN
 				if ( chkOneDrive.IsToggled && _sPath != "" )
 				{
 					Android.Net.Uri uri ;
-					if ( ( int ) Build.VERSION.SdkInt >= 24 )
+					if ( Build.VERSION.SdkInt >= BuildVersionCodes.N )
 					{
 						uri = FileProvider.GetUriForFile (
 						                                  Android.App.Application.Context ,
@@ -185,7 +185,7 @@ namespace VELROREN
 						{
 							// Below API 19 there is no public Documents constant, so the folder is
 							// built by hand under external storage.
-							if ( ( int ) Build.VERSION.SdkInt >= 19 )
+							if ( Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat )
 							{
 								sPath = Android.OS.Environment.GetExternalStoragePublicDirectory ( Android.OS.Environment
 								                                                       .DirectoryDocuments ).AbsolutePath ;

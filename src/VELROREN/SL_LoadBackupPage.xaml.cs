@@ -51,7 +51,7 @@ namespace VELROREN
 
                 if (await AppGlobal.CheckAndRequestStorageReadPermission())
                 {
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
                     {
                         sPath = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments).AbsolutePath;
                     }
