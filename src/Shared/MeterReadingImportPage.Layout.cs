@@ -229,7 +229,7 @@ namespace Shared
 				IsVisible = false
 			};
 			Grid.SetRow(lstMeterReadings, 1);
-			lstMeterReadings.ItemTemplate = LoadDataTemplate();
+			lstMeterReadings.ItemTemplate = CreateSplitRowTemplate();
 			grdMeterReadings.Children.Add(lstMeterReadings);
 
 			scrollView.Content = grdMeterReadings;

@@ -5,7 +5,7 @@ namespace Shared
 {
     public partial class MeterReadingImportPage : ContentPage
     {
-        private DataTemplate LoadDataTemplate()
+        private DataTemplate CreateSplitRowTemplate()
         {
             // The factory runs once per cell the list creates, so every row gets its own grid and
             // labels; sharing instances across rows would leave a view with several parents.
